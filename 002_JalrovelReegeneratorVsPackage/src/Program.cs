@@ -1,0 +1,3 @@
+namespace Jalrovel.Reegenerator.VsPackage
+{
+}
