@@ -1,0 +1,6 @@
+namespace ClassLibrary
+{
+    public class Class1
+    {
+    }
+}

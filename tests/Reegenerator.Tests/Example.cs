@@ -1,0 +1,54 @@
+namespace Reegenerator.Tests
+{
+    using System;
+    using System.IO;
+    using VisualStudio;
+
+    /// <summary> A fresh copy of the README's example solution, opened in the Visual Studio stand-in. </summary>
+    internal static class Example
+    {
+        internal static string SourceDirectory
+        {
+            get
+            {
+                string directory = AppDomain.CurrentDomain.BaseDirectory;
+                while (!Directory.Exists(Path.Combine(directory, "example")))
+                {
+                    directory = Path.GetDirectoryName(directory);
+                }
+                return Path.Combine(directory, "example");
+            }
+        }
+
+        /// <summary> Copies the example to a new temporary folder and opens its solution. </summary>
+        internal static Ide Open()
+        {
+            string target = Path.Combine(Path.GetTempPath(), "rgen-" + Guid.NewGuid().ToString("N"));
+            Copy(SourceDirectory, target);
+            return new Ide(Path.Combine(target, "SimpleTutorial.sln"));
+        }
+
+        /// <summary> Opens the same solution again from disk. </summary>
+        internal static Ide Reopen(Ide ide)
+        {
+            return new Ide(ide.Model.FullName);
+        }
+
+        private static void Copy(string source, string target)
+        {
+            Directory.CreateDirectory(target);
+            foreach (string file in Directory.GetFiles(source))
+            {
+                File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
+            }
+            foreach (string directory in Directory.GetDirectories(source))
+            {
+                string name = Path.GetFileName(directory);
+                if (name != "bin" && name != "obj")
+                {
+                    Copy(directory, Path.Combine(target, name));
+                }
+            }
+        }
+    }
+}
