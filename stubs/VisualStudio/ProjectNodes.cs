@@ -178,7 +178,7 @@ namespace VisualStudio
     }
 
     /// <summary> EnvDTE.ProjectItems: the items of a project or the items nested in an item. </summary>
-    public class ProjectItemsNode : CollectionNode<ProjectItem>
+    public partial class ProjectItemsNode : CollectionNode<ProjectItem>
     {
         private readonly Ide ide;
         private readonly ProjectModel project;
