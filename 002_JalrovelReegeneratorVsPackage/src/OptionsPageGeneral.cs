@@ -168,7 +168,7 @@ namespace Jalrovel.Reegenerator.VsPackage
                     oldEmailAddress != registration.EmailAddress ||
                     oldSerialNumber != registration.SerialNumber)
                 {
-                    UI.Register.ShowLicense registerForm = new UI.Register.ShowLicense();
+                    UI.ShowLicense registerForm = new UI.ShowLicense();
                     if (registerForm.ShowDialog() != System.Windows.Forms.DialogResult.OK)
                     {
                         e.ApplyBehavior = ApplyKind.Cancel;

@@ -5,6 +5,7 @@ using EnvDTE;
 using System.Diagnostics;
 using System.Windows.Forms;
 using System.ComponentModel;
+using Process = System.Diagnostics.Process;
 
 namespace Jalrovel.Reegenerator.VsPackage
 {

@@ -65,7 +65,6 @@ namespace Jalrovel.Reegenerator.VsPackage
         , IVsInstalledProduct
     {
         public static VsPackage Current = null;
-    	private Xceed.Wpf.Toolkit.DropDownButton xceedControl;
 
 		private DocumentEvents documentEvents;
 		private BuildEvents buildEvents;

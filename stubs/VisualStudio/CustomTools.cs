@@ -9,6 +9,7 @@ namespace VisualStudio
     using System.Linq;
     using System.Reflection;
     using System.Runtime.InteropServices;
+    using System.Runtime.Serialization;
     using Microsoft.VisualStudio;
     using Microsoft.VisualStudio.OLE.Interop;
     using Microsoft.VisualStudio.Shell.Interop;
@@ -16,9 +17,19 @@ namespace VisualStudio
 
     public partial class Ide
     {
-        /// <summary> Registers the custom tools a package declares with ProvideCodeGenerator, as its pkgdef would. </summary>
-        public void RegisterGenerators(Type packageType)
+        /// <summary> The loaded package object. </summary>
+        public object Package { get; private set; }
+
+        /// <summary>
+        /// Loads a package as Visual Studio would for the jobs run here: registers the custom tools it declares with
+        /// ProvideCodeGenerator (as its pkgdef would), and makes the package object. MPF's package constructor can't
+        /// run under Mono, so the object is made without it (FormatterServices.GetUninitializedObject) and set as the
+        /// package's static Current, which the package's own start would set.
+        /// </summary>
+        public void LoadPackage(Type packageType)
         {
+            Package = FormatterServices.GetUninitializedObject(packageType);
+            packageType.GetField("Current", BindingFlags.Public | BindingFlags.Static)?.SetValue(null, Package);
             foreach (CustomAttributeData attribute in CustomAttributeData.GetCustomAttributes(packageType)
                          .Where(a => a.AttributeType.Name == "ProvideCodeGeneratorAttribute"))
             {

@@ -405,6 +405,13 @@ namespace VisualStudio
             ItemModel existing = AllItems.FirstOrDefault(i => string.Equals(i.FullPath, fullPath, StringComparison.OrdinalIgnoreCase));
             if (existing != null)
             {
+                if (parent != null && !parent.IsFolder && existing.Parent != parent && existing != parent)
+                {
+                    // A file already in the project, added below another file, is nested under it.
+                    (existing.Parent == null ? Items : existing.Parent.Children).Remove(existing);
+                    Attach(existing, parent);
+                    existing.SetMetadata("DependentUpon", parent.Name);
+                }
                 return existing;
             }
             string extension = Path.GetExtension(fullPath);

@@ -72,7 +72,7 @@ namespace VisualStudio
                 Type package = Assembly.LoadFrom(path).GetType("Jalrovel.Reegenerator.VsPackage.VsPackage", false);
                 if (package != null)
                 {
-                    ide.RegisterGenerators(package);
+                    ide.LoadPackage(package);
                 }
             }
         }
@@ -99,6 +99,30 @@ namespace VisualStudio
                 throw new ArgumentException(string.Format("The solution has no item {0}.", path));
             }
             return item;
+        }
+
+        [Verb("run-custom-tool", "<item path>", "Runs the item's custom tool as Visual Studio's Run Custom Tool does, and prints its output file or errors.")]
+        private static int RunCustomToolVerb(Ide ide, string[] args)
+        {
+            ItemModel item = FindItem(ide, args[0]);
+            bool succeeded = ide.RunCustomTool(item);
+            foreach (ErrorEntry error in ide.Errors)
+            {
+                Console.WriteLine(error);
+            }
+            return succeeded ? 0 : 1;
+        }
+
+        [Verb("about", "", "Prints what the package tells Visual Studio's About box (IVsInstalledProduct).")]
+        private static int AboutVerb(Ide ide, string[] args)
+        {
+            var product = (Microsoft.VisualStudio.Shell.Interop.IVsInstalledProduct)ide.Package;
+            string name, details, id;
+            product.OfficialName(out name);
+            product.ProductDetails(out details);
+            product.ProductID(out id);
+            Console.WriteLine("Name: {0}\nDetails: {1}\nProduct ID: {2}", name, details, id);
+            return 0;
         }
 
         [Verb("build", "<project>", "Builds the project as the package does (Wrappers.Project.Build) and prints the built assembly's path.")]

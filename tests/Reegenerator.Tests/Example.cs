@@ -25,13 +25,32 @@ namespace Reegenerator.Tests
         {
             string target = Path.Combine(Path.GetTempPath(), "rgen-" + Guid.NewGuid().ToString("N"));
             Copy(SourceDirectory, target);
-            return new Ide(Path.Combine(target, "SimpleTutorial.sln"));
+            return Load(new Ide(Path.Combine(target, "SimpleTutorial.sln")));
         }
 
         /// <summary> Opens the same solution again from disk. </summary>
         internal static Ide Reopen(Ide ide)
         {
-            return new Ide(ide.Model.FullName);
+            return Load(new Ide(ide.Model.FullName));
+        }
+
+        /// <summary> Loads the package into the stand-in, as the host program does. </summary>
+        private static Ide Load(Ide ide)
+        {
+            ide.LoadPackage(typeof(Jalrovel.Reegenerator.VsPackage.VsPackage));
+            return ide;
+        }
+
+        /// <summary> The item at a path relative to the solution folder. </summary>
+        internal static ItemModel Item(Ide ide, string path)
+        {
+            return ide.Model.FindItem(Path.Combine(ide.Model.Directory, path));
+        }
+
+        /// <summary> The wrapper of the item at a path relative to the solution folder. </summary>
+        internal static Jalrovel.Reegenerator.Wrappers.ProjectItem Wrapper(Ide ide, string path)
+        {
+            return Jalrovel.Reegenerator.Wrappers.ProjectItem.FromPath(ide.Dte.Solution, Path.Combine(ide.Model.Directory, path));
         }
 
         private static void Copy(string source, string target)

@@ -41,9 +41,9 @@ namespace Reegenerator.Tests
             Ide ide = Example.Open();
             Dictionary<string, Project> projects = Solution.GetSolutionProjects(ide.Dte.Solution);
 
-            Assert.Equal(new[] { @"ClassLibrary\ClassLibrary.csproj" }, projects.Keys);
-            Project byName = Project.FromUniqueName(ide.Dte.Solution, @"ClassLibrary\ClassLibrary.csproj");
-            Assert.Same(projects.Values.Single().DteObject, byName.DteObject);
+            Assert.Equal(new[] { @"ClassLibrary\ClassLibrary.csproj", @"RenderersLibrary\RenderersLibrary.csproj" }, projects.Keys);
+            Project byName = Project.FromUniqueName(ide.Dte.Solution, @"classlibrary\ClassLibrary.csproj");
+            Assert.Same(projects[@"ClassLibrary\ClassLibrary.csproj"].DteObject, byName.DteObject);
             Assert.Same(byName.DteObject, Project.FromUniqueName(ide.Dte.Solution, @"$(SolutionDir)\ClassLibrary\ClassLibrary.csproj").DteObject);
             Assert.Throws<ArgumentException>(() => Project.FromUniqueName(ide.Dte.Solution, "Missing"));
         }
@@ -66,8 +66,8 @@ namespace Reegenerator.Tests
             Assert.Equal("Business", again.CustomProperties["RgenProjectType"]);
             Assert.Equal("copy $(TargetPath) x", again.PostBuildEvent);
             Assert.Equal("Seasons.Designer.cs", itemAgain.CustomProperties["LastGenOutput"]);
-            Assert.False(itemAgain.CustomProperties.ContainsKey("Generator"));
-            Assert.Throws<KeyNotFoundException>(() => itemAgain.CustomProperties["Generator"]);
+            Assert.False(itemAgain.CustomProperties.ContainsKey("Missing"));
+            Assert.Throws<KeyNotFoundException>(() => itemAgain.CustomProperties["Missing"]);
         }
 
         [Fact]
@@ -104,7 +104,7 @@ namespace Reegenerator.Tests
 
             uint root = Microsoft.VisualStudio.VSConstants.VSITEMID_ROOT;
             ItemModel xml = model.AllItems.Single(i => i.Name == "Seasons.xml");
-            Assert.Equal(5, visited.Count);
+            Assert.Equal(1 + ide.Model.Projects.Count + ide.Model.Projects.Sum(p => p.AllItems.Count()), visited.Count);
             Assert.Equal(visited.Count, visited.Distinct().Count());
             Assert.Contains(string.Format(@"Seasons.Designer.cs={0}\1\{1}\{2}", root, xml.Id, xml.Children[0].Id), visited);
             string designerPath = Solution.GetHierarchyPath(ide.GetHierarchy(model), xml.Children[0].Id);

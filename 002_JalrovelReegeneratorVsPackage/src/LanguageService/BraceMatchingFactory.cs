@@ -32,8 +32,8 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
     internal sealed class BraceMatchProvider
     {
         /// <summary>
-        /// Returns at most one pair. The list is empty when the caret is not inside a code-tag atom
-        /// or the tag has no partner.
+        /// Returns at most one pair. The list is empty when the caret is not inside a directive
+        /// marker atom or the marker has no partner.
         /// </summary>
         internal IList<Tuple<SnapshotSpan, SnapshotSpan>> GetBraceMatchingSpans(SnapshotPoint caretLocation)
         {
@@ -46,15 +46,15 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
 
             if (atom.Type == Language.Atom.HitTest.EType.Inner && first != null)
             {
-                if (first.ColorFamily == ColorFamily.CodeTag)
+                if (first.ColorFamily == ColorFamily.DirectiveMarker)
                 {
-                    var braces = first.Element.AllAtoms.Where((a) => a.ColorFamily == ColorFamily.CodeTag).ToList();
+                    var braces = first.Element.AllAtoms.Where((a) => a.ColorFamily == ColorFamily.DirectiveMarker).ToList();
 
                     Language.Atom open, close;
 
                     int idx = braces.IndexOf(first);
 
-                    // Code tags in an element pair up in order: an even index opens and the next
+                    // Directive markers in an element pair up in order: an even index opens and the next
                     // odd index closes. For example, with tags at indices 0 to 3, index 2 pairs
                     // with 3.
                     if (idx % 2 == 0)

@@ -23,6 +23,18 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
             // A change to read-only regions raises ClassificationChanged for that span, so the
             // editor asks for its classifications again.
             this.textBuffer.ReadOnlyRegionsChanged += textBuffer_ReadOnlyRegionsChanged;
+            // An edit can change the colour of all the text after it (typing "<%" opens a block),
+            // so everything from the first change on is classified again.
+            this.textBuffer.Changed += textBuffer_Changed;
+        }
+
+        private void textBuffer_Changed(object sender, TextContentChangedEventArgs e)
+        {
+            if (e.Changes.Count > 0)
+            {
+                int start = e.Changes[0].NewPosition;
+                OnClassificationChanged(new SnapshotSpan(e.After, start, e.After.Length - start));
+            }
         }
 
         private void textBuffer_ReadOnlyRegionsChanged(object sender, SnapshotSpanEventArgs e)
@@ -56,10 +68,10 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
             var startPosition = span.Start.Position;
             var length = span.Length;
 
-            // Where the request starts decides the first atom. An Outer result yields no spans.
+            // Where the request starts decides the first atom. A None result (no atoms) yields no spans.
             Atom.HitTest hitTest = Language.Atom.GetHitTest(atoms, startPosition);
 
-            if (hitTest.Type != Language.Atom.HitTest.EType.Outer)
+            if (hitTest.Type != Language.Atom.HitTest.EType.None)
             {
                 // Between with no following atom means the start lies after the last atom, so
                 // there is nothing to colour.
@@ -78,14 +90,9 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
                     {
                         scriptLength = (hitTest.Atom2.Position + hitTest.Atom2.Length) - startPosition;
 
-                        // Hidden atoms get no span, but their length still moves the position
-                        // forward.
-                        if (hitTest.Atom2.ColorFamily != ColorFamily.Hidden)
-                        {
-                            classificationSpans.Add(new ClassificationSpan(
-                                new SnapshotSpan(span.Snapshot, new Span(startPosition, scriptLength)), 
-                                GetClassification(hitTest.Atom2.ColorFamily)));
-                        }
+                        classificationSpans.Add(new ClassificationSpan(
+                            new SnapshotSpan(span.Snapshot, new Span(startPosition, scriptLength)), 
+                            GetClassification(hitTest.Atom2.ColorFamily)));
 
                         startPosition += scriptLength;
 
@@ -109,12 +116,9 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
 
                         directiveLength = atom.Length;
 
-                        if (atom.ColorFamily != ColorFamily.Hidden)
-                        {
-                            classificationSpans.Add(new ClassificationSpan(
-                                new SnapshotSpan(span.Snapshot, new Span(startPosition, directiveLength)), 
-                                GetClassification(atom.ColorFamily)));
-                        }
+                        classificationSpans.Add(new ClassificationSpan(
+                            new SnapshotSpan(span.Snapshot, new Span(startPosition, directiveLength)), 
+                            GetClassification(atom.ColorFamily)));
 
                         scriptLength += directiveLength;
                         startPosition += directiveLength;

@@ -23,9 +23,10 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
 
         void IVsTextViewCreationListener.VsTextViewCreated(IVsTextView textViewAdapter)
         {
-            // Expects a CompletionController stored in the view's properties under its type key.
-            // Initialize receives the legacy adapter, not the WPF view.
-            var completionController = EditorAdaptersFactory.GetWpfTextView(textViewAdapter).Properties.GetProperty<CompletionController>(typeof(CompletionController));
+            // Looks for a CompletionController stored in the view's properties under its type key;
+            // a view without one is left alone. Initialize receives the legacy adapter, not the WPF view.
+            CompletionController completionController;
+            EditorAdaptersFactory.GetWpfTextView(textViewAdapter).Properties.TryGetProperty(typeof(CompletionController), out completionController);
 
             if(completionController != null)
             {

@@ -127,12 +127,12 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
             //Show if you hit a code atom or space or letter
             if (key == ' ' || Char.IsLetter(key))
             {
-                // Space or a letter opens completion inside code, or in a Url atom followed by
-                // inline code or a keyword.
-                if (hitTest.Type == Atom.HitTest.EType.AtomSequence && hitTest.Atom1 != null)
+                // Space or a letter opens completion after a directive name, or after an attribute
+                // value followed by another attribute or by the closing marker.
+                if (hitTest.Type == Atom.HitTest.EType.Between && hitTest.Atom1 != null)
                 {
-                    if (    hitTest.Atom1.ColorFamily == ColorFamily.Code 
-                        ||  (hitTest.Atom1.ColorFamily == ColorFamily.Url && hitTest.Atom2 != null && (hitTest.Atom2.ColorFamily == ColorFamily.InlineCode || hitTest.Atom2.ColorFamily == ColorFamily.Keyword)))
+                    if (    hitTest.Atom1.ColorFamily == ColorFamily.DirectiveName 
+                        ||  (hitTest.Atom1.ColorFamily == ColorFamily.String && hitTest.Atom2 != null && (hitTest.Atom2.ColorFamily == ColorFamily.Attribute || hitTest.Atom2.ColorFamily == ColorFamily.DirectiveMarker)))
                     {
                         return true; 
                     }
@@ -143,11 +143,11 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
             {
                 // '<' opens completion inside a method body or parameter, or directly in a body
                 // script.
-                if ((hitTest.Type == Atom.HitTest.EType.AtomSequence && (IsCodeHit(hitTest.Atom1) || IsCodeHit(hitTest.Atom2) || (hitTest.Atom1 != null && (hitTest.Atom1.Element is Method || hitTest.Atom1.Element is MethodParameter)))))
+                if ((hitTest.Type == Atom.HitTest.EType.Between && (IsCodeHit(hitTest.Atom1) || IsCodeHit(hitTest.Atom2) || (hitTest.Atom1 != null && (hitTest.Atom1.Element is Method || hitTest.Atom1.Element is MethodParameter)))))
                 {
                     return true;
                 }
-                else if (hitTest.Type == Atom.HitTest.EType.Atom && hitTest.Atom1.Element is BodyScript )
+                else if (hitTest.Type == Atom.HitTest.EType.Inner && hitTest.Atom1.Element is BodyScript )
                 {
                     return true;
                 }

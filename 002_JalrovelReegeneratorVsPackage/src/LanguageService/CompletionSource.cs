@@ -80,13 +80,13 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
 
         private static void AddAttributesWithQuotes(List<DeclarationCompletion> declarations, string[,] attributeNames, Attributes attributes, Atom.HitTest hitTest, IGlyphService glyphService)
         {
-            if (hitTest.Type == Atom.HitTest.EType.Inside && hitTest.Atom1 != null &&
+            if (hitTest.Type == Atom.HitTest.EType.Between && hitTest.Atom1 != null &&
                 (
-                    hitTest.Atom1.ColorFamily == ColorFamily.XmlTag ||
-                    hitTest.Atom1.ColorFamily == ColorFamily.XmlName
+                    hitTest.Atom1.ColorFamily == ColorFamily.DirectiveName ||
+                    hitTest.Atom1.ColorFamily == ColorFamily.String
                 ))
             {
-                // The caret must be past the end of the directive's tag or name atom, so the
+                // The caret must be past the end of the directive's name or of an attribute value, so the
                 // position right after the atom gets nothing. Only attributes not yet written are
                 // offered, each as name="" ready to fill.
                 if (hitTest.Position > hitTest.Atom1.Position + hitTest.Atom1.Length)
@@ -112,7 +112,7 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
                     // the name is offered.
                     if (attribute.Name == attributeNames[i, 0] || !attributes.ContainsKey(attributeNames[i, 0]))
                     {
-                        declarations.Add(new DeclarationCompletion(glyphService, DeclarationCompletion.EType.Attribute, attributeNames[i, 0], insertionText: null, description: attributeNames[i, 1]));
+                        declarations.Add(new DeclarationCompletion(glyphService, DeclarationCompletion.EType.Attribute, attributeNames[i, 0], text: null, description: attributeNames[i, 1]));
                     }
                 }
             }
@@ -361,7 +361,7 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
                 ||
                 hitTest.Atom2 != null && (hitTest.Atom2.Element is MethodParameter || hitTest.Atom2.Element is Code || hitTest.Atom2.Element is CodeExpression || hitTest.Atom2.Element is BodyScript)
                 ||
-                hitTest.Atom2 != null && hitTest.Atom2.Element is Method && method.EndHeaderAtom != null && hitTest.Position > method.EndHeaderAtom.Position && method.BeginHeaderAtom != null && hitTest.Position < method.BeginFooterAtom.Position
+                hitTest.Atom2 != null && hitTest.Atom2.Element is Method && method.EndHeaderAtom != null && hitTest.Position > method.EndHeaderAtom.Position && method.BeginFooterAtom != null && hitTest.Position < method.BeginFooterAtom.Position
             )
             {
                 AddMethodParameterSnippet(script, declarations, hitTest, glyphService);
@@ -432,7 +432,7 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
                 ||
                 hitTest.Atom2 != null && (hitTest.Atom2.Element is Code || hitTest.Atom2.Element is CodeExpression || hitTest.Atom2.Element is BodyScript)
                 ||
-                hitTest.Atom2 != null && hitTest.Atom2.Element is Method && method.EndHeaderAtom != null && hitTest.Position > method.EndHeaderAtom.Position && method.BeginHeaderAtom != null && hitTest.Position < method.BeginFooterAtom.Position
+                hitTest.Atom2 != null && hitTest.Atom2.Element is Method && method.EndHeaderAtom != null && hitTest.Position > method.EndHeaderAtom.Position && method.BeginFooterAtom != null && hitTest.Position < method.BeginFooterAtom.Position
             )
             {
                 AddMethodParameterSnippet(script, declarations, hitTest, glyphService);
@@ -462,7 +462,7 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
             List<DeclarationCompletion> declarations = new List<DeclarationCompletion>();
 
             // Provide appropriate completion for this method's elements
-            if (hitTest.Atom1.Element is BodyScript || hitTest.Type == Atom.HitTest.EType.Inside)
+            if (hitTest.Atom1.Element is BodyScript || hitTest.Type == Atom.HitTest.EType.Between)
             {
                 AddMethodBodyScriptSnippets(declarations, glyphService);
             }
@@ -481,7 +481,7 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
             List<DeclarationCompletion> declarations = new List<DeclarationCompletion>();
 
             // Provide appropriate completion for this method's elements
-            if (hitTest.Atom1.Element is BodyScript || hitTest.Type == Atom.HitTest.EType.Inside)
+            if (hitTest.Atom1.Element is BodyScript || hitTest.Type == Atom.HitTest.EType.Between)
             {
                 AddMethodBodyScriptSnippets(declarations, glyphService);
             }
@@ -502,9 +502,9 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
 
             List<DeclarationCompletion> declarations = new List<DeclarationCompletion>();
 
-            // A last atom with a ColorFamily other than None gets "%>" after the current atom.
+            // A last atom that is not the closing "%>" marker gets "%>" after the current atom.
             // Otherwise the caret is past the directive and the following directives are offered.
-            if (template.Atoms[template.Atoms.Count - 1].ColorFamily != ColorFamily.None)
+            if (template.Atoms[template.Atoms.Count - 1].ColorFamily != ColorFamily.DirectiveMarker)
             {
                 if (hitTest.Position > hitTest.Atom1.Position + hitTest.Atom1.Length)
                 {
@@ -524,9 +524,9 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
 
         private static void AddDirectives<T>(List<DeclarationCompletion> declarations, Atom.HitTest hitTest, IGlyphService glyphService) where T : Element
         {
-            if (hitTest.Type == Atom.HitTest.EType.Inside)
+            if (hitTest.Type == Atom.HitTest.EType.Between)
             {
-                // Offers the following directives only when the caret is inside an atom and the
+                // Offers the following directives only when the caret is between atoms and the
                 // next atom does not belong to the same T element. This stops them appearing in
                 // the middle of a directive.
                 if (hitTest.Atom2 == null || hitTest.Atom2.Element.GetElementOfType<T>() == null || hitTest.Atom1.Element.GetElementOfType<T>() != hitTest.Atom2.Element.GetElementOfType<T>())
@@ -556,7 +556,7 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
             // Assumes the first child of an Import is its Attributes element.
             AddAttributesWithQuotes(declarations, ImportAttributes, (Attributes)import.Children[0], hitTest, glyphService); // Element.Children[0] is the import start directive attributes
 
-            if (import.Atoms[import.Atoms.Count - 1].ColorFamily != ColorFamily.None)
+            if (import.Atoms[import.Atoms.Count - 1].ColorFamily != ColorFamily.DirectiveMarker)
             {
                 if (hitTest.Position > hitTest.Atom1.Position + hitTest.Atom1.Length)
                 {

@@ -38,7 +38,7 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
         {
             ITextSnapshot currentSnapshot = textBuffer.CurrentSnapshot;
             // Every edit invalidates the whole buffer, because regions come from a full reparse.
-            TagsChanged(this, new SnapshotSpanEventArgs(new SnapshotSpan(currentSnapshot, 0, currentSnapshot.Length)));
+            TagsChanged?.Invoke(this, new SnapshotSpanEventArgs(new SnapshotSpan(currentSnapshot, 0, currentSnapshot.Length)));
         }
 
         public event EventHandler<SnapshotSpanEventArgs> TagsChanged;
@@ -46,6 +46,8 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
         IEnumerable<ITagSpan<IOutliningRegionTag>> ITagger<IOutliningRegionTag>.GetTags(NormalizedSnapshotSpanCollection spans)
         {
             ITextSnapshot editorSnapshot = textBuffer.CurrentSnapshot;
+            if (spans.Count == 0)
+                yield break;
             // Only the line numbers of the requested range are computed; every region of the
             // script is still returned.
             SnapshotSpan entire = new SnapshotSpan(spans[0].Start, spans[spans.Count - 1].End).TranslateTo(editorSnapshot, SpanTrackingMode.EdgeExclusive);
@@ -57,12 +59,12 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
             foreach (OutlineRegion regionTag in GetOutlines(script))
             {
                 // Regions that start past the end of the snapshot are skipped. End is clamped to
-                // the last character, which can leave the region one character short.
+                // the end of the snapshot.
                 if (regionTag.Start >= editorSnapshot.Length)
                     continue;
                 int end = regionTag.End;
-                if (end >= editorSnapshot.Length)
-                    end = editorSnapshot.Length - 1;
+                if (end > editorSnapshot.Length)
+                    end = editorSnapshot.Length;
                 SnapshotPoint start = new SnapshotPoint(editorSnapshot, regionTag.Start);
                 SnapshotPoint last = new SnapshotPoint(editorSnapshot, end);
                 SnapshotSpan snapSpan = new SnapshotSpan(start, last);

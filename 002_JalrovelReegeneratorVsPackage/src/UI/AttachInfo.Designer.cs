@@ -1,3 +1,4 @@
+using Jalrovel.Reegenerator.Wizards;
 using Jalrovel.Reegenerator.VsPackage.Properties;
 
 namespace Jalrovel.Reegenerator.VsPackage.UI {

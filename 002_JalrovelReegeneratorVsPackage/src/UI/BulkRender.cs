@@ -4,6 +4,7 @@ using System.IO;
 using System.Diagnostics;
 using System.Collections.Generic;
 using System.Windows.Forms;
+using Jalrovel.Reegenerator.Wizards;
 using Jalrovel.Reegenerator.Wrappers;
 using Microsoft.VisualStudio.Shell.Interop;
 using System.Text;
@@ -387,14 +388,14 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 		{
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(BulkRender));
-            this._wizard = new Jalrovel.Reegenerator.VsPackage.UI.Wizard();
-            this.page1 = new Jalrovel.Reegenerator.VsPackage.UI.Page();
+            this._wizard = new Jalrovel.Reegenerator.Wizards.Wizard();
+            this.page1 = new Jalrovel.Reegenerator.Wizards.Page();
             this._rtbPage1 = new System.Windows.Forms.RichTextBox();
             this._tvProjectItems = new Jalrovel.Reegenerator.VsPackage.UI.HierarchyCheckBoxExplorer();
             this._imageList = new System.Windows.Forms.ImageList(this.components);
             this._lblTitlePage1 = new System.Windows.Forms.Label();
-            this.header1 = new Jalrovel.Reegenerator.VsPackage.UI.Header();
-            this.page2 = new Jalrovel.Reegenerator.VsPackage.UI.Page();
+            this.header1 = new Jalrovel.Reegenerator.Wizards.Header();
+            this.page2 = new Jalrovel.Reegenerator.Wizards.Page();
             this._pnlProgress = new System.Windows.Forms.Panel();
             this._progressBar = new System.Windows.Forms.ProgressBar();
             this._pbSuccess = new System.Windows.Forms.PictureBox();
@@ -404,7 +405,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             this._rtbPage2 = new System.Windows.Forms.RichTextBox();
             this._pbWait = new System.Windows.Forms.PictureBox();
             this._lblTitlePage2 = new System.Windows.Forms.Label();
-            this._headerPage2 = new Jalrovel.Reegenerator.VsPackage.UI.Header();
+            this._headerPage2 = new Jalrovel.Reegenerator.Wizards.Header();
             this._splitter = new System.Windows.Forms.SplitContainer();
             this._lvProjectItems = new System.Windows.Forms.ListView();
             this.chItemName = new System.Windows.Forms.ColumnHeader();
@@ -436,7 +437,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             this._wizard.SetFormButtonDefaults = true;
             this._wizard.Size = new System.Drawing.Size(792, 566);
             this._wizard.TabIndex = 5;
-            this._wizard.QueryWizardState += new Jalrovel.Reegenerator.VsPackage.UI.QueryWizardStateHandler(this._wizard_QueryWizardState);
+            this._wizard.QueryWizardState += new Jalrovel.Reegenerator.Wizards.QueryWizardStateHandler(this._wizard_QueryWizardState);
             // 
             // page1
             // 

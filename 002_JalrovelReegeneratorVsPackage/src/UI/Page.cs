@@ -1,4 +1,4 @@
-namespace Jalrovel.Reegenerator.VsPackage.UI
+namespace Jalrovel.Reegenerator.Wizards
 {
 	using System.ComponentModel;
 	using System.Windows.Forms;
@@ -8,7 +8,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 	/// <summary>
 	/// Kept off the toolbox. PageDesigner allows pages to be placed only inside a wizard.
 	/// </summary>
-	[Designer(typeof(UI.PageDesigner)), ToolboxItem(false)]
+	[Designer(typeof(PageDesigner)), ToolboxItem(false)]
 	public class Page : UserControl
 	{
 		#region Class fields.

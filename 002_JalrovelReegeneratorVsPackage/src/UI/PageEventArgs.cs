@@ -1,6 +1,6 @@
 using System;
 
-namespace Jalrovel.Reegenerator.VsPackage.UI
+namespace Jalrovel.Reegenerator.Wizards
 {
     /// <summary>
     /// Carries the page being added or removed; it is never null.

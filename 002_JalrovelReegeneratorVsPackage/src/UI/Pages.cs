@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
+using Properties = Jalrovel.Reegenerator.VsPackage.Properties;
 
-namespace Jalrovel.Reegenerator.VsPackage.UI
+namespace Jalrovel.Reegenerator.Wizards
 {
     /// <summary>
     /// Page list that keeps each page's Pages back-reference in step with membership and raises

@@ -1,6 +1,6 @@
 using Jalrovel.Reegenerator.VsPackage.UI;
 
-namespace Jalrovel.Reegenerator.VsPackage.UI
+namespace Jalrovel.Reegenerator.Wizards
 {
     /// <summary>
     /// Filled by QueryWizardState handlers on every UpdateUI call.

@@ -1,4 +1,4 @@
-namespace Jalrovel.Reegenerator.VsPackage.UI
+namespace Jalrovel.Reegenerator.Wizards
 {
     partial class Wizard
     {

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace Jalrovel.Reegenerator.VsPackage.UI
+namespace Jalrovel.Reegenerator.Wizards
 {
     [ToolboxItem(true), Designer(typeof(WizardDesigner)), DefaultEvent("QueryWizardState")]
     public partial class Wizard : UserControl

@@ -3,7 +3,7 @@ using System.ComponentModel.Design;
 using System.Drawing;
 using System.Windows.Forms.Design;
 
-namespace Jalrovel.Reegenerator.VsPackage.UI
+namespace Jalrovel.Reegenerator.Wizards
 {
     /// <summary>
     /// Lets only Page controls be parented into the wizard and adds Add, Insert and Remove Page

@@ -1,7 +1,7 @@
 using Microsoft.VisualStudio.TemplateWizard;
 using System.Security.Permissions;
 
-namespace Jalrovel.Reegenerator.VsPackage.UI
+namespace Jalrovel.Reegenerator.Wizards
 {
     #region QueryWizardStateHandler
     #region AfterAddPageHandler

@@ -9,7 +9,7 @@ using VsWebSite;
 using VSLangProj;
 using VSLangProj80;
 
-namespace Jalrovel.Reegenerator.VsPackage.Wizards
+namespace Jalrovel.Reegenerator.Wizards
 {
   public abstract class BaseWizard : IWizard
   {

@@ -78,23 +78,10 @@ namespace Jalrovel.Reegenerator.Language
         /// </summary>
         public string AssembleScript(Wrappers.ProjectItem item, Type renderReturnType)
         {
-            var project = item.Project;
-            var segments = new List<string>();
-            if (!string.IsNullOrEmpty(project.DefaultNamespace))
-            {
-                segments.Add(project.DefaultNamespace);
-            }
-            string root = project.FullPath.Replace('\\', '/').TrimEnd('/') + "/";
-            string folder = item.Directory.Replace('\\', '/').TrimEnd('/') + "/";
-            if (folder.StartsWith(root, StringComparison.OrdinalIgnoreCase))
-            {
-                segments.AddRange(folder.Substring(root.Length).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(Identifier));
-            }
-
             var scripts = new List<Script> { this };
             CollectIncludes(item.Directory, scripts, new HashSet<string>(StringComparer.OrdinalIgnoreCase));
             var replaces = new List<ElementReplaceEventArgs.ElementReplace>();
-            string code = Generate(string.Join(".", segments), Language, renderReturnType, scripts, replaces);
+            string code = Generate(item.Namespace, Language, renderReturnType, scripts, replaces);
             ReplaceHandler?.Invoke(new ElementReplaceEventArgs(replaces));
             return code;
         }
@@ -328,12 +315,6 @@ namespace Jalrovel.Reegenerator.Language
         }
 
         /// <summary> A folder name as a namespace segment: characters that no identifier holds become '_'. </summary>
-        private static string Identifier(string name)
-        {
-            var identifier = new string(name.Select(c => char.IsLetterOrDigit(c) || c == '_' ? c : '_').ToArray());
-            return char.IsDigit(identifier[0]) ? "_" + identifier : identifier;
-        }
-
         /// <summary> Where each code block of the template landed in the code <see cref="AssembleScript"/> generated. </summary>
         public sealed class ElementReplaceEventArgs : EventArgs
         {

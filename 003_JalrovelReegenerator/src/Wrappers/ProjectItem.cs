@@ -3,6 +3,7 @@ namespace Jalrovel.Reegenerator.Wrappers
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Linq;
     using Microsoft.VisualStudio;
     using Microsoft.VisualStudio.Shell.Interop;
     using VSLangProj;
@@ -91,6 +92,33 @@ namespace Jalrovel.Reegenerator.Wrappers
         public string Directory
         {
             get { return Path.GetDirectoryName(FullPath); }
+        }
+
+        /// <summary> The namespace of code generated for the item: the project's default namespace and the item's folders. </summary>
+        internal string Namespace
+        {
+            get
+            {
+                Project project = Project;
+                var segments = new List<string>();
+                if (!string.IsNullOrEmpty(project.DefaultNamespace))
+                {
+                    segments.Add(project.DefaultNamespace);
+                }
+                string root = project.FullPath.Replace('\\', '/').TrimEnd('/') + "/";
+                string folder = Directory.Replace('\\', '/').TrimEnd('/') + "/";
+                if (folder.StartsWith(root, StringComparison.OrdinalIgnoreCase))
+                {
+                    segments.AddRange(folder.Substring(root.Length).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(Identifier));
+                }
+                return string.Join(".", segments);
+            }
+        }
+
+        private static string Identifier(string name)
+        {
+            var identifier = new string(name.Select(c => char.IsLetterOrDigit(c) || c == '_' ? c : '_').ToArray());
+            return char.IsDigit(identifier[0]) ? "_" + identifier : identifier;
         }
 
         /// <summary> The item's custom tool; throws for items that cannot have one, such as folders. </summary>
@@ -199,10 +227,38 @@ namespace Jalrovel.Reegenerator.Wrappers
             }
         }
 
-        /// <summary> Runs the item's custom tool. </summary>
+        /// <summary> Keeps and runs the renderers attached to the item. </summary>
+        public Generators.Renderer.DirectivesManager DirectivesManager
+        {
+            get { return directivesManager ?? (directivesManager = new Generators.Renderer.DirectivesManager(this)); }
+        }
+
+        private Generators.Renderer.DirectivesManager directivesManager;
+
+        /// <summary>
+        /// Runs the item's custom tool; an item without one has its attached renderers run directly. Work from another
+        /// thread is done on Visual Studio's UI thread.
+        /// </summary>
         public void RunCustomTool()
         {
-            ((VSProjectItem)DteObject.Object).RunCustomTool();
+            Wrappers.Solution.InvokeInVisualStudioUIThread(() =>
+            {
+                if (string.IsNullOrEmpty(CustomTool))
+                {
+                    DirectivesManager.Run();
+                }
+                else
+                {
+                    ((VSProjectItem)DteObject.Object).RunCustomTool();
+                }
+                return true;
+            });
+        }
+
+        /// <summary> Runs one renderer on the item and gives its output. </summary>
+        public Generators.RenderResults RunDirective(Generators.RgenAttachedRenderer renderer)
+        {
+            return Generators.Renderer.DirectivesManager.Render(this, renderer);
         }
     }
 }

@@ -13,15 +13,20 @@ namespace Jalrovel.Reegenerator.Wrappers
         private static readonly Guid IID_IUnknown = new Guid("00000000-0000-0000-C000-000000000046");
 
         /// <summary> Gives the service registered under <paramref name="serviceType"/> as <typeparamref name="T"/>, or null. </summary>
-        internal static T Get<T>(EnvDTE.DTE dte, Type serviceType) where T : class
+        internal static T Get<T>(object serviceProvider, Type serviceType) where T : class
         {
-            var provider = dte as IOleServiceProvider;
+            return Get<T>(serviceProvider, serviceType.GUID);
+        }
+
+        /// <summary> Gives the service registered under <paramref name="sid"/> as <typeparamref name="T"/>, or null. </summary>
+        internal static T Get<T>(object serviceProvider, Guid sid) where T : class
+        {
+            var provider = serviceProvider as IOleServiceProvider;
             if (provider == null)
             {
                 return null;
             }
 
-            Guid sid = serviceType.GUID;
             Guid iid = IID_IUnknown;
             IntPtr unknown;
             if (provider.QueryService(ref sid, ref iid, out unknown) != 0 || unknown == IntPtr.Zero)

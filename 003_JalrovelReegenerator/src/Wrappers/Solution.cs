@@ -308,6 +308,66 @@ namespace Jalrovel.Reegenerator.Wrappers
             }).ToList();
         }
 
+        private static readonly Queue<Action> uiWork = new Queue<Action>();
+        private static Thread uiThread;
+
+        /// <summary>
+        /// Runs work on Visual Studio's UI thread: at once when called on it (or before Visual Studio has given idle
+        /// time, so none is known), else queued for the UI thread's idle time and waited for.
+        /// </summary>
+        public static T InvokeInVisualStudioUIThread<T>(Func<T> work)
+        {
+            if (uiThread == null || uiThread == Thread.CurrentThread)
+            {
+                return work();
+            }
+            T result = default(T);
+            Exception error = null;
+            using (var done = new ManualResetEvent(false))
+            {
+                lock (uiWork)
+                {
+                    uiWork.Enqueue(() =>
+                    {
+                        try
+                        {
+                            result = work();
+                        }
+                        catch (Exception ex)
+                        {
+                            error = ex;
+                        }
+                        done.Set();
+                    });
+                }
+                done.WaitOne();
+            }
+            if (error != null)
+            {
+                throw new InvalidOperationException(error.Message, error);
+            }
+            return result;
+        }
+
+        /// <summary> Runs the work queued for the UI thread; called there on idle time. True while more work waits. </summary>
+        internal static bool RunQueuedWork()
+        {
+            uiThread = Thread.CurrentThread;
+            Action next;
+            lock (uiWork)
+            {
+                next = uiWork.Count > 0 ? uiWork.Dequeue() : null;
+            }
+            if (next != null)
+            {
+                next();
+            }
+            lock (uiWork)
+            {
+                return uiWork.Count > 0;
+            }
+        }
+
         /// <summary> Starts a thread that executes the work on each item in turn until the work gives false. </summary>
         public static Thread AsyncExecuteList(List<ProjectItem> items, AsyncExecute execute)
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using Jalrovel.Reegenerator.Wizards;
 using Jalrovel.Reegenerator.Wrappers;
 
 namespace Jalrovel.Reegenerator.VsPackage.Wizards.ItemTemplates

@@ -1,8 +1,10 @@
 namespace Jalrovel.Reegenerator.VsPackage.Wizards.ProjectTemplates
 {
     using System.Collections.Generic;
+    using System.IO;
     using Jalrovel.Reegenerator.VsPackage;
     using Jalrovel.Reegenerator.VsPackage.Wizards;
+    using Jalrovel.Reegenerator.Wizards;
 
     public class SimpleTutorialClassLibrary : BaseWizard
     {
@@ -20,10 +22,14 @@ namespace Jalrovel.Reegenerator.VsPackage.Wizards.ProjectTemplates
         public override void RunFinished()
         {
             base.RunFinished();
+            SaveAndReloadSolution(this.replacementsDictionary);
         }
 
         private void SaveAndReloadSolution(Dictionary<string, string> replacementsDictionary)
         {
+            // The tutorial window's first step saves the solution under this path and reloads it.
+            string solutionPath = Path.Combine(replacementsDictionary["$solutiondirectory$"], replacementsDictionary["$projectname$"] + ".sln");
+            new SimpleTutorialWindow(DTE, solutionPath).ShowDialog(DTE);
         }
     }
 }

@@ -7,7 +7,6 @@ using System.Security.Principal;
 using System.Windows;
 using System.Windows.Forms;
 using EnvDTE80;
-using Jalrovel.Reegenerator.CodeParsing;
 using Jalrovel.Reegenerator.Generators;
 using Jalrovel.Reegenerator.VsPackage.UI;
 using Jalrovel.Reegenerator.Wrappers;
@@ -255,7 +254,7 @@ namespace Jalrovel.Reegenerator.VsPackage.Wizards.ProjectTemplates
                         var xmlfileW = this.xmlFile.DirectivesManager;
                         // The storage type is set before Attach, so the attach data goes to that
                         // storage.
-                        xmlfileW.LoaderType = Renderer.DirectivesManager.EDirectivesStorageType.Storage;
+                        xmlfileW.LoaderType = Generators.Renderer.DirectivesManager.EDirectivesStorageType.ProjectFile;
                         xmlfileW.Attach(attachData);
 
                         this.classLibrary.DteObject.Save("");

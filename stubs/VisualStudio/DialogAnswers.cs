@@ -1,0 +1,105 @@
+// Stand-in for Visual Studio (not a rebuild of it): the user at its keyboard, answering the modal WinForms dialog a
+// job opens (a template wizard's), so that jobs run unattended: each answer is applied in turn to the dialog that
+// is open. "<control>=<value>" picks the list entry shown as value (a project by name), sets a text or a check box;
+// any other answer presses the button showing that text once it is enabled ("Next", "Finish", "Cancel").
+namespace VisualStudio
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Windows.Forms;
+
+    public sealed class DialogAnswers : IDisposable
+    {
+        private const int Patience = 100;
+        private readonly Queue<string> answers;
+        private readonly Timer timer = new Timer { Interval = 50 };
+        private int waited;
+
+        /// <summary> Starts answering on this thread's message loop (a modal dialog's). </summary>
+        public DialogAnswers(IEnumerable<string> answers)
+        {
+            this.answers = new Queue<string>(answers);
+            timer.Tick += (sender, e) => Answer();
+            timer.Enabled = this.answers.Count > 0;
+        }
+
+        /// <summary> Why an answer could not be given; the dialog was then cancelled. </summary>
+        public string Error { get; private set; }
+
+        /// <summary> The answers not given yet. </summary>
+        public int Left
+        {
+            get { return answers.Count; }
+        }
+
+        private void Answer()
+        {
+            Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal);
+            if (form == null || answers.Count == 0)
+            {
+                return;
+            }
+            string answer = answers.Peek();
+            string error = answer.Contains("=") ? Set(form, answer.Substring(0, answer.IndexOf('=')), answer.Substring(answer.IndexOf('=') + 1)) : Press(form, answer);
+            if (error == null)
+            {
+                answers.Dequeue();
+                waited = 0;
+                timer.Enabled = answers.Count > 0;
+            }
+            else if (++waited > Patience)
+            {
+                Error = string.Format("{0}: {1}", form.Text, error);
+                answers.Clear();
+                timer.Enabled = false;
+                form.DialogResult = DialogResult.Cancel;
+            }
+        }
+
+        private static string Set(Form form, string name, string value)
+        {
+            Control control = form.Controls.Find(name, true).FirstOrDefault();
+            var list = control as ComboBox;
+            if (list != null)
+            {
+                object entry = list.Items.Cast<object>().FirstOrDefault(i => string.Equals(list.GetItemText(i), value, StringComparison.OrdinalIgnoreCase));
+                if (entry == null)
+                {
+                    return string.Format("{0} has no entry {1} (it lists: {2})", name, value, string.Join(", ", list.Items.Cast<object>().Select(list.GetItemText)));
+                }
+                list.SelectedItem = entry;
+            }
+            else if (control is CheckBox)
+            {
+                ((CheckBox)control).Checked = bool.Parse(value);
+            }
+            else if (control != null)
+            {
+                control.Text = value;
+            }
+            return control == null ? string.Format("no control {0}", name) : null;
+        }
+
+        private static string Press(Form form, string text)
+        {
+            Button button = All(form).OfType<Button>().FirstOrDefault(b => b.Visible && string.Equals(b.Text.Replace("&", string.Empty).Trim('<', '>', ' '), text, StringComparison.OrdinalIgnoreCase));
+            if (button == null || !button.Enabled)
+            {
+                return string.Format("no enabled button {0}", text);
+            }
+            button.PerformClick();
+            return null;
+        }
+
+        private static IEnumerable<Control> All(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+        }
+
+        public void Dispose()
+        {
+            timer.Dispose();
+        }
+    }
+}
