@@ -3,6 +3,7 @@ namespace Jalrovel.Reegenerator.VsPackage
     using System;
 
     using Jalrovel.Reegenerator.Wrappers;
+    using Jalrovel.Reegenerator.VsPackage.UI;
     using Jalrovel.Reegenerator.Generators;
     using System.Collections.Generic;
     using Jalrovel.Reegenerator.Generators.Xsd;
@@ -41,7 +42,7 @@ namespace Jalrovel.Reegenerator.VsPackage
             // Build the attach info.
             RgenAttachInfo attachInfo = new RgenAttachInfo();
             attachInfo.AttachedRenderers = new List<RgenAttachedRenderer>();
-            attachInfo.ExecutionTrigger = ExecutionTrigger.OnCustomToolInvoked;
+            attachInfo.ExecutionTrigger = ExecutionTrigger.CustomTool;
 
             // Add new attached renderer.
             RgenAttachedRenderer attachedRenderer = new RgenAttachedRenderer();
@@ -49,8 +50,8 @@ namespace Jalrovel.Reegenerator.VsPackage
             attachInfo.AttachedRenderers.Add(attachedRenderer);
 
             // Set the properties.
-            attachedRenderer.ClassName = typeof(CodeRenderer).FullName;
-            attachedRenderer.ItemElementName = ItemChoiceType.File;
+            attachedRenderer.ClassName = typeof(Generators.Xsd.CodeRenderer).FullName;
+            attachedRenderer.ItemElementName = ItemChoiceType.AssemblyPath;
             // The assembly path is stored with the $(ReegeneratorDir) placeholder rather than
             // being expanded here.
             attachedRenderer.Item = "$(ReegeneratorDir)\\Jalrovel.Reegenerator.dll";

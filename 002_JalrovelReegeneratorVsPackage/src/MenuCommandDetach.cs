@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Jalrovel.Reegenerator.Wrappers;
+using Jalrovel.Reegenerator.VsPackage.UI;
 using Jalrovel.Reegenerator.Generators.Renderer;
 
 namespace Jalrovel.Reegenerator.VsPackage

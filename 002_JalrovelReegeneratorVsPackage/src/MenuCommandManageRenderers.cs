@@ -1,6 +1,7 @@
 using System;
 using EnvDTE;
 using Jalrovel.Reegenerator.Wrappers;
+using Jalrovel.Reegenerator.VsPackage.UI;
 
 namespace Jalrovel.Reegenerator.VsPackage
 {

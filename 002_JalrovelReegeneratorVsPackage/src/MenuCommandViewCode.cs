@@ -6,6 +6,7 @@ namespace Jalrovel.Reegenerator.VsPackage
 	using EnvDTE;
 
     using Jalrovel.Reegenerator.Wrappers;
+    using Jalrovel.Reegenerator.VsPackage.UI;
     using Jalrovel.Reegenerator.Generators;
 
     internal class MenuCommandViewCode : MenuCommandBase

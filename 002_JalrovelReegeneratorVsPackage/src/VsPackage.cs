@@ -101,6 +101,76 @@ namespace Jalrovel.Reegenerator.VsPackage
 		{
         }
 
+		/// <summary>
+		/// Starts the package when Visual Studio loads it: makes it Current, sends Reegenerator's trace to its output
+		/// pane, hooks the save and build triggers, registers for idle time (first run, custom tool idle work),
+		/// associates the .rgt files and adds the menu commands.
+		/// </summary>
+		protected override async Task InitializeAsync(System.Threading.CancellationToken cancellationToken, IProgress<ServiceProgressData> progress)
+		{
+            Current = this;
+            await base.InitializeAsync(cancellationToken, progress);
+            await this.JoinableTaskFactory.SwitchToMainThreadAsync(cancellationToken);
+
+            DTE dte = await GetServiceAsync<DTE>();
+            Reegenerator.Trace.Add(new OutputPaneTraceListener(dte));
+
+            documentEvents = dte.Events.DocumentEvents;
+            documentEvents.DocumentSaved += DocumentEvents_DocumentSaved;
+            buildEvents = dte.Events.BuildEvents;
+            buildEvents.OnBuildBegin += BuildEvents_OnBuildBegin;
+
+            await RegisterForIdleTimeAsync(dte);
+            AssociateIcon(dte);
+            LogSession(new LogSessionData { SessionId = SessionId, VSVersion = dte.Version, RGenVersion = GetType().Assembly.GetName().Version.ToString() });
+
+            foreach (UI.MenuCommandBase command in CreateMenuCommands())
+            {
+                await command.AddToVisualStudioAsync();
+            }
+		}
+
+		/// <summary>
+		/// The menu commands: each Solution Explorer or editor command, hidden where it does not apply, and its Tools
+		/// menu copy at 0x9nn, greyed out instead. The Reegenerate command's id is Manage Renderers' (0x100), so it is
+		/// not among them.
+		/// </summary>
+		private IEnumerable<UI.MenuCommandBase> CreateMenuCommands()
+		{
+            return new UI.MenuCommandBase[]
+            {
+                new MenuCommandAttachXsd(this), new MenuCommandAttachXsd(this, PkgCmdIDList.cmdidToolsAttachXsd, true),
+                new MenuCommandDetach(this), new MenuCommandDetach(this, PkgCmdIDList.cmdidToolsDetach, true),
+                new UI.MenuCommandPauseResume(this, false), new UI.MenuCommandPauseResume(this, PkgCmdIDList.cmdidToolsDisable, false, true),
+                new UI.MenuCommandPauseResume(this, true), new UI.MenuCommandPauseResume(this, PkgCmdIDList.cmdidToolsEnable, true, true),
+                new UI.MenuCommandDebug(this), new UI.MenuCommandDebug(this, PkgCmdIDList.cmdidToolsDebug, true),
+                new UI.MenuCommandUpgrade(this), new UI.MenuCommandUpgrade(this, PkgCmdIDList.cmdidToolsUpgrade, true),
+                new UI.MenuCommandRunRenderers(this), new UI.MenuCommandRunRenderers(this, PkgCmdIDList.cmdidToolsRunRenderers, true),
+                new MenuCommandViewCodeBehind(this), new MenuCommandViewCodeBehind(this, PkgCmdIDList.cmdidToolsViewCodeBehind, true),
+                new MenuCommandViewCodeGenerated(this), new MenuCommandViewCodeGenerated(this, PkgCmdIDList.cmdidToolsViewCodeGenerated, true),
+            };
+		}
+
+		/// <summary> When a build starts, runs the items of each project whose trigger is Build, reporting in the output pane. </summary>
+		private void BuildEvents_OnBuildBegin(vsBuildScope scope, vsBuildAction action)
+		{
+            OutputPaneTraceListener listener = Reegenerator.Trace.Listeners.OfType<OutputPaneTraceListener>().FirstOrDefault();
+            IVsSolution solution = GetService(typeof(SVsSolution)) as IVsSolution;
+            if (listener == null || solution == null || dte == null)
+            {
+                return;
+            }
+            foreach (Wrappers.Project project in Wrappers.Solution.GetSolutionProjects(dte.Solution).Values)
+            {
+                IVsHierarchy hierarchy;
+                if (ErrorHandler.Succeeded(solution.GetProjectOfUniqueName(project.UniqueName, out hierarchy)))
+                {
+                    // The flag starts false in each walk, so each project with Build triggers gets its header line.
+                    Wrappers.Solution.TraverseHierarchy(hierarchy, GetAttachedProjectItems_BeforeProcessingNode, null, null, new object[] { listener, false });
+                }
+            }
+		}
+
         /// <summary> Called by VS on any document save event. Executes the generator if Execution trigger type is
 		///     <see cref="ExecutionTrigger.Save"/>. </summary>
 		/// <param name="Document"> The saved document. </param>
@@ -247,6 +317,18 @@ namespace Jalrovel.Reegenerator.VsPackage
 		internal async Task<T> GetServiceAsync<T, I>()
         {
             return (T)await GetServiceAsync(typeof(I));
+		}
+
+		/// <summary> Gets a VS service, as <see cref="GetServiceAsync{T}"/> does, synchronously. </summary>
+		internal T GetService<T>()
+        {
+            return (T)GetService(typeof(T));
+		}
+
+		/// <summary> Gets the VS service registered as <typeparamref name="I"/>, as <see cref="GetServiceAsync{T, I}"/> does, synchronously. </summary>
+		internal T GetService<T, I>()
+        {
+            return (T)GetService(typeof(I));
 		}
 
 		/// <summary>

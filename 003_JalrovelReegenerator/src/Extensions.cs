@@ -3,7 +3,7 @@ namespace Jalrovel.Reegenerator
     using System;
 
     /// <summary> Extension methods shared by Reegenerator's parts. </summary>
-    public static class Extensions
+    public static partial class Extensions
     {
         /// <summary> Compares two strings ignoring case. </summary>
         public static bool EqualsCI(this string value, string other)

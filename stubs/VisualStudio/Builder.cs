@@ -24,10 +24,10 @@ namespace VisualStudio
             this.configuration = configuration;
         }
 
-        /// <summary> The folder the IDE takes extra assemblies from. </summary>
+        /// <summary> The IDE's own folder (its code base, also when it runs from a shadow copy), where it takes extra assemblies and templates from. </summary>
         internal static string AssemblyFolder
         {
-            get { return Path.GetDirectoryName(typeof(Builder).Assembly.Location); }
+            get { return Path.GetDirectoryName(new Uri(typeof(Builder).Assembly.CodeBase).LocalPath); }
         }
 
         /// <summary> The file of an assembly reference: its hint path, else the IDE's folder; null for a framework assembly. </summary>

@@ -16,12 +16,26 @@ namespace VisualStudio
         private readonly Timer timer = new Timer { Interval = 50 };
         private int waited;
 
-        /// <summary> Starts answering on this thread's message loop (a modal dialog's). </summary>
-        public DialogAnswers(IEnumerable<string> answers)
+        private readonly bool closeUnanswered;
+
+        /// <summary>
+        /// Starts answering on this thread's message loop (a modal dialog's). When asked, a dialog that stays open with
+        /// no answer left (a message box) is closed as its Cancel or close button would, its text kept in <see cref="Seen"/>.
+        /// </summary>
+        public DialogAnswers(IEnumerable<string> answers, bool closeUnanswered = false)
         {
             this.answers = new Queue<string>(answers);
+            this.closeUnanswered = closeUnanswered;
             timer.Tick += (sender, e) => Answer();
-            timer.Enabled = this.answers.Count > 0;
+            timer.Enabled = this.answers.Count > 0 || closeUnanswered;
+        }
+
+        /// <summary> The texts of the dialogs answered or closed: caption and the texts shown in them. </summary>
+        public List<string> Seen { get; } = new List<string>();
+
+        private static string TextOf(Form form)
+        {
+            return string.Join(" | ", new[] { form.Text }.Concat(All(form).Where(c => c is Label || c is TextBoxBase).Select(c => c.Text)).Where(t => !string.IsNullOrWhiteSpace(t)));
         }
 
         /// <summary> Why an answer could not be given; the dialog was then cancelled. </summary>
@@ -36,9 +50,23 @@ namespace VisualStudio
         private void Answer()
         {
             Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal);
-            if (form == null || answers.Count == 0)
+            if (form == null)
             {
                 return;
+            }
+            if (answers.Count == 0)
+            {
+                if (closeUnanswered && ++waited > Patience / 10)
+                {
+                    Seen.Add(TextOf(form));
+                    form.DialogResult = DialogResult.Cancel;
+                    waited = 0;
+                }
+                return;
+            }
+            if (waited == 0)
+            {
+                Seen.Add(TextOf(form));
             }
             string answer = answers.Peek();
             string error = answer.Contains("=") ? Set(form, answer.Substring(0, answer.IndexOf('=')), answer.Substring(answer.IndexOf('=') + 1)) : Press(form, answer);
@@ -46,7 +74,7 @@ namespace VisualStudio
             {
                 answers.Dequeue();
                 waited = 0;
-                timer.Enabled = answers.Count > 0;
+                timer.Enabled = answers.Count > 0 || closeUnanswered;
             }
             else if (++waited > Patience)
             {

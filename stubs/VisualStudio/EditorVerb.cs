@@ -54,7 +54,7 @@ namespace VisualStudio
                     + string.Join(" and ", marked.Select(s => Quote(text.Substring(s.Start, s.Length)) + " at " + editor.LineColumn(s.Start))));
                 Console.WriteLine("Completions at {0}:", caret);
                 List<CompletionOffer> offers = editor.Complete();
-                offers.ForEach(o => Console.WriteLine("  {0,-24}{1}", o.DisplayText, o.InsertionText == o.DisplayText ? string.Empty : " inserts " + Quote(o.InsertionText)));
+                offers.ForEach(o => Console.WriteLine(o.InsertionText == o.DisplayText ? "  " + o.DisplayText : string.Format("  {0,-24} inserts {1}", o.DisplayText, Quote(o.InsertionText))));
                 if (offers.Count == 0)
                 {
                     Console.WriteLine("  (none)");

@@ -122,7 +122,7 @@ namespace VisualStudio
         /// <summary> The IDE's program: the host program of the stand-in. </summary>
         public string FullName
         {
-            get { return typeof(Ide).Assembly.Location; }
+            get { return new Uri(typeof(Ide).Assembly.CodeBase).LocalPath; }
         }
 
         public string FileName

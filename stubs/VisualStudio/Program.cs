@@ -47,6 +47,7 @@ namespace VisualStudio
 
             try
             {
+                WpfTypes.Install();
                 var ide = new Ide(args[0]);
                 ide.Output.Echo = true;
                 LoadPackage(ide);

@@ -52,12 +52,6 @@ namespace VisualStudio
         /// <summary> The replacements of the last template run, as its wizards left them. </summary>
         public Dictionary<string, string> LastReplacements { get; private set; }
 
-        /// <summary> The host's own folder (where the code base is, even when the assembly runs from a shadow copy). </summary>
-        private static string InstallPath
-        {
-            get { return Path.GetDirectoryName(new Uri(typeof(Ide).Assembly.CodeBase).LocalPath); }
-        }
-
         /// <summary> The installed template of this file name (or the .vstemplate at this path). </summary>
         public static string FindTemplate(string kind, string name)
         {
@@ -65,7 +59,7 @@ namespace VisualStudio
             {
                 return Path.GetFullPath(name);
             }
-            string folder = Path.Combine(InstallPath, "Templates", kind);
+            string folder = Path.Combine(Builder.AssemblyFolder, "Templates", kind);
             string found = Directory.Exists(folder)
                 ? Directory.GetFiles(folder, "*.vstemplate", SearchOption.AllDirectories).FirstOrDefault(f => Path.GetFileName(f).Equals(name, StringComparison.OrdinalIgnoreCase))
                 : null;
@@ -166,7 +160,7 @@ namespace VisualStudio
             replacements["$registeredorganization$"] = string.Empty;
             replacements["$targetframeworkversion$"] = "4.8";
             replacements["$runsilent$"] = "False";
-            replacements["$installpath$"] = InstallPath;
+            replacements["$installpath$"] = Builder.AssemblyFolder;
             foreach (XElement parameter in content.Elements(TemplateNs + "CustomParameters").Elements(TemplateNs + "CustomParameter"))
             {
                 replacements[(string)parameter.Attribute("Name")] = (string)parameter.Attribute("Value");

@@ -130,7 +130,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 		private static void InitRowFromAttachedRenderer (DataRow row, RgenAttachedRenderer ar)
 		{
 			row ["attachedRenderer"] = ar;
-			// Example: path="Gen\Gen.csproj" class="Gen.MyRenderer".
+			// Example: ProjectPath="Gen\Gen.csproj" class="Gen.MyRenderer".
 			row ["CodeGenerator"] = string.Format ("{0}=\"{1}\" class=\"{2}\"", ar.ItemElementName, ar.Item, ar.ClassName);
 			// Clearing rctd and loaded makes LoadRow read type info again for the replacement
 			// generator.
@@ -296,30 +296,30 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 		private static RendererTypesLoader.RenderTypeInfo [] GetCodeGeneratorsTypeInfo (
 			Wrappers.ProjectItem projectItem, RgenAttachedRenderer rar)
 		{
-			// Resolves which file to scan for generator types. path and name build a project and
-			// use its build output, include uses the expanded path directly, and assembly uses the
+			// Resolves which file to scan for generator types. ProjectPath and ProjectName build a project and
+			// use its build output, AssemblyPath uses the expanded path directly, and AssemblyName uses the
 			// code base of the assembly name as a URL. Any other choice leaves the file null.
 			string fileTocheck = null;
 			switch (rar.ItemElementName)
 			{
-				case ItemChoiceType.path:
+				case ItemChoiceType.ProjectPath:
 					var expandedPath = projectItem.ExpandPath (rar.Item);
 					var project = Wrappers.Project.FromPath (projectItem.Solution, expandedPath);
 
 					fileTocheck = project.Build ();
 
 					break;
-				case ItemChoiceType.name:
+				case ItemChoiceType.ProjectName:
 					var project1 = Wrappers.Project.FromUniqueName (projectItem.Solution, rar.Item);
 
 					fileTocheck = project1.Build ();
 
 					break;
-				case ItemChoiceType.include:
+				case ItemChoiceType.AssemblyPath:
 					fileTocheck = projectItem.ExpandPath (rar.Item);
 
 					break;
-				case ItemChoiceType.assembly:
+				case ItemChoiceType.AssemblyName:
 					var a = new System.Reflection.AssemblyName (rar.Item);
 					fileTocheck = new Microsoft.VisualStudio.Shell.Url (a.CodeBase).AbsoluteUrl;
 
@@ -513,7 +513,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 				// Validation runs first, so at least one generator exists when the first one's
 				// extension is read below. A custom tool other than RgenRenderer is kept in
 				// OldCustomTool before it is replaced.
-				_loader.LoaderType = DirectivesManager.EDirectivesStorageType.Attributes;
+				_loader.LoaderType = DirectivesManager.EDirectivesStorageType.ProjectFile;
 				_loader.Directives = CurrentDirectives;
 
 				if (!string.IsNullOrEmpty (_projectItem.CustomTool) && _projectItem.CustomTool != "RgenRenderer")

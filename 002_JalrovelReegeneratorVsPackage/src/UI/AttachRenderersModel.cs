@@ -293,7 +293,9 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             {
                 return ProjectItems[0].CompressPath(fullPath);
             }
-            return Wrappers.Solution.CompressPath(Wrappers.Solution.SolutionDir(dte.Solution), fullPath, null, dte.Solution);
+            // Each item expands a stored path against its own folder, so a path relative to the solution is anchored there.
+            var path = Wrappers.Solution.CompressPath(Wrappers.Solution.SolutionDir(dte.Solution), fullPath, null, dte.Solution);
+            return path.StartsWith("$(") || System.IO.Path.IsPathRooted(path) ? path : @"$(SolutionDir)\" + path;
         }
 
         /// <summary>
@@ -313,19 +315,20 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 
             switch (renderer.ItemElementName)
             {
-                case ItemChoiceType.AssemblyName:
-                case ItemChoiceType.ProjectE:
+                case ItemChoiceType.ProjectName:
+                case ItemChoiceType.ProjectPath:
                     TreeViewProject treeViewProject = null;
-                    if (renderer.ItemElementName == ItemChoiceType.ProjectE)
+                    if (renderer.ItemElementName == ItemChoiceType.ProjectPath)
                     {
                         var projectPath = ExpandPath(renderer.Item);
-                        // ProjectE stores a path that is expanded and compared to FullName.
-                        // AssemblyName stores a UniqueName. Both comparisons ignore case.
+                        // ProjectPath stores a path that is expanded and compared to FullName.
+                        // ProjectName stores a UniqueName, or a path as the runtime accepts it. Both comparisons ignore case.
                         treeViewProject = Projects.FirstOrDefault(p => p.Inner.FullName.EqualsCI(projectPath));
                     }
                     else
                     {
-                        treeViewProject = Projects.FirstOrDefault(p => p.Inner.UniqueName.EqualsCI(renderer.Item));
+                        var projectFullName = Wrappers.Project.FromUniqueName(dte.Solution, renderer.Item).FullName;
+                        treeViewProject = Projects.FirstOrDefault(p => p.Inner.FullName.EqualsCI(projectFullName));
                     }
                     if (treeViewProject == null)
                     {
@@ -337,12 +340,11 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                     }
                     known = treeViewProject.TypeInfos;
                     break;
-                case ItemChoiceType.Assembly:
+                case ItemChoiceType.AssemblyPath:
                     assemblyPath = ExpandPath(renderer.Item);
                     break;
-                case ItemChoiceType.GAC:
-                    var assemblyName = new AssemblyName(renderer.Item);
-                    assemblyPath = new Microsoft.VisualStudio.Shell.Url(assemblyName.CodeBase).AbsoluteUrl;
+                case ItemChoiceType.AssemblyName:
+                    assemblyPath = Assembly.Load(renderer.Item).Location;
                     break;
             }
             if (!string.IsNullOrEmpty(assemblyPath))
@@ -613,7 +615,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                 }
                 else
                 {
-                    executionTrigger = Generators.ExecutionTrigger.BeforeSave;
+                    executionTrigger = Generators.ExecutionTrigger.Save;
                 }
             }
             else

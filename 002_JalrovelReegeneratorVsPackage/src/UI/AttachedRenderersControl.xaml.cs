@@ -240,13 +240,8 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 								Item = treeViewRenderer.Parent.Assembly.RendererItem,
 								ItemElementName = treeViewRenderer.Parent.Assembly.RendererItemElementName,
 								Properties = model.Renderer.Properties,
-								RequiresGlobalServices = model.TypeInfo != null && model.TypeInfo.RequiresGlobalServices
+								RequiresGlobalServices = treeViewRenderer.TypeInfo.RequiresGlobalServices
 							};
-
-							// Relative item paths are anchored at the solution folder. For
-							// example, "..\lib\X.dll" becomes "$(SolutionDir)\..\lib\X.dll".
-							if (renderer.Item.StartsWith(@"..\"))
-								renderer.Item = @"$(SolutionDir)\" + renderer.Item;
 
 							// An extension already set on the row is kept. The type's default is
 							// used only when the row's extension is empty.
@@ -266,7 +261,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 								Extension = builtInRenderer.DefaultExtension,
 								IsEnabled = true,
 								Item = @"$(ReegeneratorDir)\Jalrovel.Reegenerator.dll",
-								ItemElementName = ItemChoiceType.file,
+								ItemElementName = ItemChoiceType.AssemblyPath,
 								Properties = null,
 								RequiresGlobalServices = false
 							};

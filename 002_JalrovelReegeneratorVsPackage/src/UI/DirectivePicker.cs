@@ -579,8 +579,8 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                             directive.Extension = tvProjectsAssemblyGenerators.RenderTypeInfo.DefaultExtension;
                             Wrappers.Project proj = (Wrappers.Project)this.lvProjects.SelectedItems[0].Tag;
 
-                            // The radio buttons choose the directive's form. "Item" holds the
-                            // project path relative to this item's directory, and "Item1" holds
+                            // The radio buttons choose the directive's form. ProjectPath holds the
+                            // project path relative to this item's directory, and ProjectName holds
                             // the solution-unique project name.
                             if (this.rbUseProjectPath.Checked)
                             {
@@ -589,12 +589,12 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                                 // Compressing against the item's own directory keeps the directive
                                 // portable when the solution folder moves.
                                 path = pwrap.CompressPath(pwrap.Directory, path);
-                                directive.ItemElementName = ItemChoiceType.Item;
+                                directive.ItemElementName = ItemChoiceType.ProjectPath;
                                 directive.Item = path;
                             }
                             else
                             {
-                                directive.ItemElementName = ItemChoiceType.Item1;
+                                directive.ItemElementName = ItemChoiceType.ProjectName;
                                 directive.Item = proj.UniqueName;
                             }
                             return directive;
@@ -609,7 +609,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                             string path2 = this.cbChooseAssembly.Text; //relative path 
                             Wrappers.ProjectItem pitem = Wrappers.ProjectItem.FromProjectItem(this._projectItem);
                             path2 = pitem.CompressPath(pitem.Directory, path2);                 
-                            return new RgenAttachedRenderer() { ClassName = generator2, Extension = tvAssemblyGenerators.RenderTypeInfo.DefaultExtension, ItemElementName = ItemChoiceType.NamespaceURI, Item = path2 };
+                            return new RgenAttachedRenderer() { ClassName = generator2, Extension = tvAssemblyGenerators.RenderTypeInfo.DefaultExtension, ItemElementName = ItemChoiceType.AssemblyPath, Item = path2 };
 
                         case ECurrentTab.Builtin:
                             if (this.builtinGenerators.SelectedItems.Count == 0) return null;
@@ -617,7 +617,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                             // Built-in generators always reference the fixed assembly under the
                             // $(ReegeneratorDir) macro, whatever is selected. Only the class name
                             // comes from the second column of the row.
-                            return new RgenAttachedRenderer() { ClassName = classname, ItemElementName = ItemChoiceType.NamespaceURI, Item = @"$(ReegeneratorDir)\Jalrovel.Reegenerator.dll" };
+                            return new RgenAttachedRenderer() { ClassName = classname, ItemElementName = ItemChoiceType.AssemblyPath, Item = @"$(ReegeneratorDir)\Jalrovel.Reegenerator.dll" };
 
                         default:
                             return null;

@@ -17,7 +17,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
         private readonly bool isEnabled;
 
         internal MenuCommandPauseResume(VsPackage vsPackage, bool isEnabled)
-            : this(vsPackage, isEnabled ? PkgCmdIDList.cmdidResume : PkgCmdIDList.cmdidPause, isEnabled, false)
+            : this(vsPackage, isEnabled ? PkgCmdIDList.cmdidEnable : PkgCmdIDList.cmdidDisable, isEnabled, false)
         {
         }
 

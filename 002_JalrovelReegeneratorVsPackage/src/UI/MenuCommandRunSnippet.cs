@@ -231,7 +231,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                 return null;
             }
 
-            var textDocument = document.Object(Constants.vsextTextObject) as TextDocument;
+            var textDocument = document.Object("TextDocument") as TextDocument;
             if (textDocument == null)
             {
                 return null;

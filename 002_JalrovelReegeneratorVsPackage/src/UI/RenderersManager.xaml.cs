@@ -9,17 +9,12 @@ using Microsoft.VisualStudio.OLE.Interop;
 using Microsoft.VisualStudio.Shell.Interop;
 using System.Threading;
 using Jalrovel.Reegenerator.Wrappers;
-using Jalrovel.Reegenerator.RenderersRuntime;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Windows.Threading;
-using Jalrovel.Reegenerator.Options;
-using Jalrovel.Reegenerator.GeneratorEngine.TemplateHost;
 using Microsoft.VisualStudio.Threading;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.TextTemplating.VSHost;
-using Jalrovel.Reegenerator.CodeBlockEditor;
-using Jalrovel.Reegenerator.CodeBlockEditor.UI.Wpf;
 
 namespace Jalrovel.Reegenerator.VsPackage.UI
 {
@@ -37,6 +32,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             InitializeComponent();
                         
             Trace.Add(this.Model.TraceListener);
+            this.Closed += (sender, e) => Trace.Remove(this.Model.TraceListener);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -246,12 +246,13 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                         {
                             List<TreeViewHierarchyModel> rootContext = new List<TreeViewHierarchyModel>();
 
-                            // Only the before-children callback is given. It builds the model
-                            // tree; the first node it makes becomes the root through rootContext.
+                            // Only the node callback is given (called for every node, files without
+                            // children too). It builds the model tree; the first node it makes
+                            // becomes the root through rootContext.
                             Jalrovel.Reegenerator.Wrappers.Solution.TraverseHierarchy(
                                 this.Dte.Solution,
-                                null,
                                 this.BeforeProcessingChildren,
+                                null,
                                 null, 
                                 rootContext);
 

@@ -5,7 +5,6 @@ using System.Windows.Media;
 using Jalrovel.Reegenerator;
 using Jalrovel.Reegenerator.DynamicCode;
 using Jalrovel.Reegenerator.Wrappers;
-using Jalrovel.Reegenerator.WrappersExtension;
 using System.Windows;
 using System.ComponentModel;
 using Jalrovel.Reegenerator.Generators;
@@ -14,7 +13,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 {
     /// <summary>
     /// Tree node for a solution project that supplies renderers. Its renderer reference is stored
-    /// as a ProjectE path relative to the solution.
+    /// as a ProjectPath path relative to the solution.
     /// </summary>
     internal class TreeViewProject : TreeViewAssembly
     {
@@ -30,7 +29,9 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
         {
             get
             {
-                return Inner.RelativePathToSolution;
+                // Anchored at the solution folder: each item expands a stored path against its own folder.
+                var path = Inner.RelativePathToSolution;
+                return System.IO.Path.IsPathRooted(path) ? path : @"$(SolutionDir)\" + path;
             }
         }
 
@@ -38,7 +39,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
         {
             get
             {
-                return ItemChoiceType.ProjectE;
+                return ItemChoiceType.ProjectPath;
             }
         }
 

@@ -88,6 +88,16 @@ namespace Jalrovel.Reegenerator.Wrappers
             get { return Wrappers.Solution.CompressPath(null, FullName, null, Solution); }
         }
 
+        /// <summary> The project's image in Solution Explorer. </summary>
+        public System.Drawing.Image SolutionExplorerIcon
+        {
+            get
+            {
+                IVsHierarchy hierarchy = Services.GetHierarchy(DteObject);
+                return hierarchy == null ? null : hierarchy.GetSolutionExplorerIcon(hierarchy.GetSolutionExplorerIcons, VSConstants.VSITEMID_ROOT);
+            }
+        }
+
         public string DefaultNamespace
         {
             get { return (string)DteObject.Properties.Item("DefaultNamespace").Value; }
