@@ -128,6 +128,7 @@ namespace Jalrovel.Reegenerator.VsPackage
             {
                 await command.AddToVisualStudioAsync();
             }
+            UI.MenuCommandRegister.Add(this);
 		}
 
 		/// <summary>
@@ -139,6 +140,7 @@ namespace Jalrovel.Reegenerator.VsPackage
 		{
             return new UI.MenuCommandBase[]
             {
+                new MenuCommandManageRenderers(this), new MenuCommandManageRenderers(this, PkgCmdIDList.cmdidToolsManageRenderers, true),
                 new MenuCommandAttachXsd(this), new MenuCommandAttachXsd(this, PkgCmdIDList.cmdidToolsAttachXsd, true),
                 new MenuCommandDetach(this), new MenuCommandDetach(this, PkgCmdIDList.cmdidToolsDetach, true),
                 new UI.MenuCommandPauseResume(this, false), new UI.MenuCommandPauseResume(this, PkgCmdIDList.cmdidToolsDisable, false, true),
@@ -146,6 +148,7 @@ namespace Jalrovel.Reegenerator.VsPackage
                 new UI.MenuCommandDebug(this), new UI.MenuCommandDebug(this, PkgCmdIDList.cmdidToolsDebug, true),
                 new UI.MenuCommandUpgrade(this), new UI.MenuCommandUpgrade(this, PkgCmdIDList.cmdidToolsUpgrade, true),
                 new UI.MenuCommandRunRenderers(this), new UI.MenuCommandRunRenderers(this, PkgCmdIDList.cmdidToolsRunRenderers, true),
+                new UI.MenuCommandRunSnippet(this), new UI.MenuCommandRunSnippet(this, PkgCmdIDList.cmdidToolsRunSnippet, true),
                 new MenuCommandViewCodeBehind(this), new MenuCommandViewCodeBehind(this, PkgCmdIDList.cmdidToolsViewCodeBehind, true),
                 new MenuCommandViewCodeGenerated(this), new MenuCommandViewCodeGenerated(this, PkgCmdIDList.cmdidToolsViewCodeGenerated, true),
             };

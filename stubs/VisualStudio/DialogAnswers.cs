@@ -35,7 +35,13 @@ namespace VisualStudio
 
         private static string TextOf(Form form)
         {
-            return string.Join(" | ", new[] { form.Text }.Concat(All(form).Where(c => c is Label || c is TextBoxBase).Select(c => c.Text)).Where(t => !string.IsNullOrWhiteSpace(t)));
+            // A message box draws its text itself: that text is the string field of its form.
+            IEnumerable<string> drawn = form.GetType().Namespace == typeof(MessageBox).Namespace
+                ? form.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly)
+                      .Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(form))
+                : new string[0];
+            return string.Join(" | ", new[] { form.Text }.Concat(drawn).Concat(All(form).Where(c => c is Label || c is TextBoxBase).Select(c => c.Text))
+                                      .Where(t => !string.IsNullOrWhiteSpace(t)).Distinct());
         }
 
         /// <summary> Why an answer could not be given; the dialog was then cancelled. </summary>

@@ -2,21 +2,20 @@
 // Options > Reegenerator does: the page loads its settings and its property grid shows its browsable properties by
 // category; given an email address and serial number, they are typed into the page and Apply is pressed, which
 // calls the page's OnApply as Visual Studio's dialog does. The message boxes and the licence dialog it opens are
-// answered as DialogAnswers.cs says (OK, unless answers are given).
-// The page is an MPF DialogPage, whose constructor can't run under Mono (it needs WPF's PresentationFramework: checked);
-// so, as for VsPackage (DESIGN.md), the page is made without it (FormatterServices.GetUninitializedObject), and its
-// own members, which need nothing that constructor sets, are called as Visual Studio calls them.
+// answered as DialogAnswers.cs says: closed and printed, unless answers are given.
+// The page is an MPF DialogPage, whose constructor can't run under Mono (it needs WPF's PresentationFramework: checked).
+// So, as for VsPackage (DESIGN.md), the page is made without it (FormatterServices.GetUninitializedObject), then sited
+// in a container as the package sites it. Its window handle, which its message boxes take as owner, comes from MPF's
+// user32 window subclassing, which can't run here either: the page answers with its dialog's (HostedOptionsPage).
 namespace VisualStudio
 {
     using System;
-    using System.Collections;
     using System.ComponentModel;
-    using System.Drawing;
     using System.Drawing.Design;
     using System.Linq;
     using System.Reflection;
     using System.Runtime.Serialization;
-    using System.Windows.Forms.Design;
+    using System.Windows.Forms;
     using Jalrovel.Reegenerator.VsPackage;
     using Microsoft.VisualStudio.Shell;
 
@@ -25,7 +24,7 @@ namespace VisualStudio
         [Verb("options", "[<email> <serial> [answer ...]]", "Shows the options page (Tools > Options > Reegenerator) as Visual Studio does: its"
               + " properties by category, '[...]' marking those with an editor. Given an email address and serial number (\"\" for none),"
               + " types them in and presses Apply, then prints whether Apply went through and the page as it loads again. Message boxes"
-              + " are answered OK, the licence dialog declined, unless answers (button texts) are given.")]
+              + " are printed and closed, the licence dialog declined, unless answers (button texts) are given.")]
         private static int OptionsVerb(Ide ide, string[] args)
         {
             OptionsPageGeneral page = NewOptionsPage(ide);
@@ -38,18 +37,15 @@ namespace VisualStudio
 
             page.EmailAddress = args[0];
             page.SerialNumber = args.Length > 1 ? args[1] : string.Empty;
-            // PageApplyEventArgs is protected in DialogPage: Visual Studio's dialog reaches it from inside MPF.
-            Type argsType = typeof(DialogPage).GetNestedType("PageApplyEventArgs", BindingFlags.NonPublic | BindingFlags.Public);
-            object apply = Activator.CreateInstance(argsType, true);
+            bool applied;
             using (var user = new DialogAnswers(args.Skip(2), true))
             {
-                typeof(DialogPage).GetMethod("OnApply", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new[] { apply });
+                applied = ApplyOptions(page);
                 foreach (string dialog in user.Seen)
                 {
                     Console.WriteLine("dialog: " + dialog);
                 }
             }
-            bool applied = argsType.GetProperty("ApplyBehavior", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(apply).ToString() == "Apply";
             Console.WriteLine("Apply: {0}", applied ? "applied" : "refused, nothing saved");
             Console.WriteLine();
             page.LoadSettingsFromStorage();
@@ -57,15 +53,40 @@ namespace VisualStudio
             return applied ? 0 : 1;
         }
 
+        /// <summary> Presses the options dialog's Apply: the page's OnApply, as MPF calls it; true when Apply went through. </summary>
+        public static bool ApplyOptions(OptionsPageGeneral page)
+        {
+            // PageApplyEventArgs is protected in DialogPage: Visual Studio's dialog reaches it from inside MPF.
+            Type argsType = typeof(DialogPage).GetNestedType("PageApplyEventArgs", BindingFlags.NonPublic | BindingFlags.Public);
+            object apply = Activator.CreateInstance(argsType, true);
+            typeof(DialogPage).GetMethod("OnApply", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(page, new[] { apply });
+            return argsType.GetProperty("ApplyBehavior", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(apply).ToString() == "Apply";
+        }
+
         /// <summary>
         /// The page, made without the MPF constructor, which can't run under Mono (see the header), and sited as the
         /// package sites its pages: in a container whose site serves Visual Studio's services (the DTE).
         /// </summary>
-        internal static OptionsPageGeneral NewOptionsPage(Ide ide)
+        public static OptionsPageGeneral NewOptionsPage(Ide ide)
         {
-            var page = (OptionsPageGeneral)FormatterServices.GetUninitializedObject(typeof(OptionsPageGeneral));
+            var page = (OptionsPageGeneral)FormatterServices.GetUninitializedObject(typeof(HostedOptionsPage));
             new PackageContainer(ide).Add(page);
             return page;
+        }
+
+        /// <summary>
+        /// The page itself in the stand-in's Options dialog. Only its window handle differs: MPF gets it by subclassing the
+        /// page's window through user32 (RegisterWindowMessage), which can't run here, so the page answers with the handle
+        /// of the Options dialog that holds it (a form not shown), which its message boxes take as owner.
+        /// </summary>
+        public sealed class HostedOptionsPage : OptionsPageGeneral, IWin32Window
+        {
+            private Form optionsDialog;
+
+            IntPtr IWin32Window.Handle
+            {
+                get { return (optionsDialog ?? (optionsDialog = new Form { Text = "Options" })).Handle; }
+            }
         }
 
         private sealed class PackageContainer : Container
@@ -79,18 +100,8 @@ namespace VisualStudio
 
             protected override object GetService(Type service)
             {
-                if (service == typeof(IUIService))
-                {
-                    return ComProxy.Create<IUIService>(new UIService());
-                }
                 return ide.GetService(service) ?? base.GetService(service);
             }
-        }
-
-        /// <summary> Visual Studio's IUIService, as far as the page's window asks it: the dialog font. </summary>
-        public sealed class UIService
-        {
-            public IDictionary Styles { get; } = new Hashtable { { "DialogFont", SystemFonts.DialogFont } };
         }
 
         private static void PrintOptions(OptionsPageGeneral page)

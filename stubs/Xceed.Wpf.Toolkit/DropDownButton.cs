@@ -7,7 +7,7 @@ namespace Xceed.Wpf.Toolkit
     using System.Windows;
     using System.Windows.Controls;
 
-    public class DropDownButton : ContentControl
+    public partial class DropDownButton : ContentControl
     {
         public static readonly DependencyProperty DropDownContentProperty =
             DependencyProperty.Register("DropDownContent", typeof(object), typeof(DropDownButton));

@@ -8,6 +8,7 @@ namespace Reegenerator.Tests
     using Xunit;
 
     /// <summary> The package's menu commands, made as its start makes them and clicked with items selected in the stand-in. </summary>
+    [Collection("WinForms dialogs")]
     public class CommandTests
     {
         private const string Schema = @"<?xml version=""1.0""?><xs:schema xmlns:xs=""http://www.w3.org/2001/XMLSchema""><xs:element name=""Order"" type=""xs:string"" /></xs:schema>";
@@ -22,7 +23,7 @@ namespace Reegenerator.Tests
             ide.Selection.Clear();
             ide.Selection.AddRange(selection);
             OleMenuCommand command = ide.CreateMenuCommands().Single(c => c.CommandID.ID == id);
-            using (new DialogAnswers(answers))
+            using (new DialogAnswers(answers, true))
             {
                 return ide.Click(command);
             }
@@ -136,6 +137,38 @@ namespace Reegenerator.Tests
             Assert.Equal(Path.Combine(Jalrovel.Reegenerator.Constants.ReegeneratorDir, "Jalrovel.Reegenerator.dll"),
                          Path.GetFullPath(Path.Combine(renderers.Directory, reference.Elements().Single().Value.Replace('\\', '/'))));
             Assert.False(Click(ide, 0x117, renderers));
+        }
+
+        [Fact]
+        public void RunSnippetReplacesTheSelectedAnchorInOneUndoStep()
+        {
+            Ide ide = Example.Open();
+            Assert.True(ide.RunCustomTool(Example.Item(ide, "RenderersLibrary/Seasons.rgt")));
+            File.WriteAllText(InFolder(ide, "RenderersLibrary/PropertySnippet.cs"), @"namespace RenderersLibrary
+{
+    using Jalrovel.Reegenerator.Generators;
+
+    [CodeSnippet(ReplacementMode = CodeSnippetAttribute.ReplacementModes.ReplaceSelecteedLines, CodeAnchorExpression = ""^prop$"")]
+    public class PropertySnippet : CodeRenderer
+    {
+        public override RenderResults Render()
+        {
+            Output.Write(""public int Value { get; set; }"");
+            return GetResults();
+        }
+    }
+}");
+            ide.Model.FindProject(@"RenderersLibrary\RenderersLibrary.csproj").AddFile(InFolder(ide, "RenderersLibrary/PropertySnippet.cs"), null);
+            File.WriteAllText(InFolder(ide, "ClassLibrary/Class1.cs"), "class C\n{\n    prop\n}\n");
+            DocumentModel document = ide.OpenDocument(InFolder(ide, "ClassLibrary/Class1.cs"));
+            document.Anchor = document.OffsetOf(3, 5);
+            document.Active = document.OffsetOf(3, 9);
+
+            Assert.True(Click(ide, 0x131));
+            Assert.Equal("class C\n{\n    public int Value { get; set; }\n}\n", document.Text);
+            var undo = (UndoContextNode)ComProxy.TargetOf(ide.Dte.UndoContext);
+            Assert.Equal(new[] { "Reegenerator Snippet" }, undo.Closed);
+            Assert.False(undo.IsOpen);
         }
     }
 }

@@ -37,6 +37,7 @@ namespace Reegenerator.Tests
         /// <summary> Loads the package into the stand-in, as the host program does. </summary>
         private static Ide Load(Ide ide)
         {
+            WpfTypes.Install();
             ide.LoadPackage(typeof(Jalrovel.Reegenerator.VsPackage.VsPackage));
             return ide;
         }

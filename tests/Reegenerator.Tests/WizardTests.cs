@@ -10,6 +10,7 @@ namespace Reegenerator.Tests
     using Xunit;
 
     /// <summary> The project and item template wizards, run as Visual Studio runs them, their WinForms dialogs answered under Xvfb. </summary>
+    [Collection("WinForms dialogs")]
     public class WizardTests
     {
         private static readonly XNamespace Msbuild = "http://schemas.microsoft.com/developer/msbuild/2003";

@@ -187,7 +187,6 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 			//
 			// Delete
 			//
-			this.Delete.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.AllCellsExceptHeader;
 			this.Delete.Frozen = true;
 			this.Delete.HeaderText = "";
 			this.Delete.Image = Resources.Error16;
@@ -286,6 +285,8 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 			this.order.ReadOnly = true;
 			this.order.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.NotSortable;
 			this.order.Visible = false;
+			// Sized once every column is named: Mono sizes it at once, formatting cells whose handler finds columns by name.
+			this.Delete.AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.AllCellsExceptHeader;
 			//
 			// AttachInfo
 			//

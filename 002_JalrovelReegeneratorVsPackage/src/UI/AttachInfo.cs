@@ -267,7 +267,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 			var cell = dgvAttachedRenderers [e.ColumnIndex, e.RowIndex];
 
 			var deleteIndex = dgvAttachedRenderers.Columns ["Delete"].Index;
-			if (e.ColumnIndex == deleteIndex && cell.Value.Equals (cell.DefaultNewRowValue))
+			if (e.ColumnIndex == deleteIndex && Equals (cell.Value, cell.DefaultNewRowValue))
 				e.Value = _nullImage; // Make the delete image disappear in the new row.
 
 			var errorMessageInfoIndex = dgvAttachedRenderers.Columns ["errorMessageInfo"].Index;
@@ -275,7 +275,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 			{
 				// The warning icon is shown only when errorMessage is non-empty; its tooltip
 				// carries the message.
-				if (cell.Value.Equals (cell.DefaultNewRowValue))
+				if (Equals (cell.Value, cell.DefaultNewRowValue))
 					e.Value = _nullImage;
 
 				var row = r.DataBoundItem as DataRowView;
@@ -549,7 +549,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 				else
 					_projectItem.CustomProperties.Add ("LastGenOutput", generatedItemFileName);
 
-				btnSave.DialogResult = DialogResult.OK;
+				DialogResult = DialogResult.OK;
 				Close ();
 			}
 			catch (Exception ex)
@@ -648,8 +648,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 				.SelectMany (a => ((RendererCustomTypeDescriptor) a.row ["rctd"]).RgenAttachedRenderer.Properties,
 				             (a, rar) => new {er = a, rar})
 				.Where (a => string.Compare (a.er.property.Name, a.rar.Name, true) == 0 &&
-				            a.er.property.MustBeSpecified &&
-				            (a.rar.ValueAsObject == null || string.IsNullOrEmpty (a.rar.ValueAsObject.ToString ())))
+				            ObservableProperty.IsUnspecified (a.er.property, a.rar.ValueAsObject))
 				.Select (a => a.er.property.Name);
 
 			if (unmetProperties.Count () > 0)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Jalrovel.Reegenerator.DynamicCode;
 using Jalrovel.Reegenerator.Generators;
@@ -26,7 +25,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             return snippets.Select(s => s.TypeInfo).FirstOrDefault(t => t.FullName == renderer.ClassName);
         }
 
-        /// <summary> Each snippet from its project, anchored at the solution folder, with the defaults its type gives. </summary>
+        /// <summary> Each snippet from its project (its path relative to the solution), with the defaults its type gives. </summary>
         protected override IEnumerable<ChooseRendererModel.ConstructorInfo> GetRenderers()
         {
             foreach (var snippet in snippets)
@@ -34,7 +33,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                 var renderer = new RgenAttachedRenderer
                 {
                     ClassName = snippet.TypeInfo.FullName,
-                    Item = Path.IsPathRooted(snippet.ProjectPath) ? snippet.ProjectPath : @"$(SolutionDir)\" + snippet.ProjectPath,
+                    Item = snippet.ProjectPath,
                     ItemElementName = ItemChoiceType.ProjectPath,
                 };
                 renderer.SetValues(snippet.TypeInfo);

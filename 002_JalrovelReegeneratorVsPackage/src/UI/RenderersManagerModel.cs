@@ -221,7 +221,8 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
         TreeViewHierarchyModel root;
         List<String> selectedItems;
 
-        internal Dictionary<IVsHierarchy, Tuple<System.Windows.Forms.ImageList, Dictionary<UInt32, BitmapImage>>> imagesCache = new Dictionary<IVsHierarchy, Tuple<ImageList, Dictionary<uint, BitmapImage>>>();
+        // Typed loosely and made on first use (GetImage), so that the model loads where WPF's imaging is missing.
+        internal Object imagesCache;
         
         /// <summary>
         /// Loads the tree once, on the first read while the state is still Initializing. Later
@@ -590,11 +591,9 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 
                     // Blocks until the action finishes on the UI thread. Exceptions from it reach
                     // the catch below.
-                    Microsoft.VisualStudio.Shell.ThreadHelper.JoinableTaskFactory.Run(
-                        async () =>
+                    Jalrovel.Reegenerator.Wrappers.Solution.InvokeInVisualStudioUIThread(
+                        () =>
                         {
-                            await Microsoft.VisualStudio.Shell.ThreadHelper.JoinableTaskFactory.SwitchToMainThreadAsync();
-
                             switch (action)
                             {
                                 case Action.Run:
@@ -619,6 +618,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                                     AttachRenderersModel.Save(tpi.ProjectItem);
                                     break;
                             }
+                            return true;
                         });
 
                     tpi.ProcessingState = TreeViewProjectItemModel.EProcessingState.Success;
@@ -885,11 +885,12 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             return Jalrovel.Reegenerator.Wrappers.Solution.InvokeInVisualStudioUIThread(
                 () =>
                 {
+                    var imagesCache = (Dictionary<IVsHierarchy, Tuple<ImageList, Dictionary<uint, BitmapImage>>>)(this.imagesCache ?? (this.imagesCache = new Dictionary<IVsHierarchy, Tuple<ImageList, Dictionary<uint, BitmapImage>>>()));
                     Tuple<System.Windows.Forms.ImageList, Dictionary<UInt32, BitmapImage>> icons;
-                    if (!this.imagesCache.TryGetValue(vsHierarchy, out icons))
+                    if (!imagesCache.TryGetValue(vsHierarchy, out icons))
                     {
                         icons = new Tuple<ImageList, Dictionary<uint, BitmapImage>>(vsHierarchy.GetSolutionExplorerIcons(), new Dictionary<uint, BitmapImage>());
-                        this.imagesCache.Add(vsHierarchy, icons);
+                        imagesCache.Add(vsHierarchy, icons);
                     }
 
                     BitmapImage bmp;

@@ -29,9 +29,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
         {
             get
             {
-                // Anchored at the solution folder: each item expands a stored path against its own folder.
-                var path = Inner.RelativePathToSolution;
-                return System.IO.Path.IsPathRooted(path) ? path : @"$(SolutionDir)\" + path;
+                return Inner.RelativePathToSolution;
             }
         }
 

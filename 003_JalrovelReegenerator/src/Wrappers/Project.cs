@@ -82,10 +82,14 @@ namespace Jalrovel.Reegenerator.Wrappers
             get { return Path.GetDirectoryName(FullName) + Path.DirectorySeparatorChar; }
         }
 
-        /// <summary> The project file's path relative to the solution's folder. </summary>
+        /// <summary> The project file's path relative to the solution's folder, as $(SolutionDir)\..., which expands alike from any folder. </summary>
         public string RelativePathToSolution
         {
-            get { return Wrappers.Solution.CompressPath(null, FullName, null, Solution); }
+            get
+            {
+                string relative = Wrappers.Solution.CompressPath(null, FullName, null, Solution);
+                return relative.StartsWith("$(") || Path.IsPathRooted(relative) ? relative : @"$(SolutionDir)\" + relative;
+            }
         }
 
         /// <summary> The project's image in Solution Explorer. </summary>

@@ -14,7 +14,7 @@ namespace VisualStudio
         private static readonly Dictionary<string, string[]> Names = new Dictionary<string, string[]>
         {
             { "PresentationCore", new[] { "System.Windows.Media.ImageSource", "System.Windows.Media.Brush" } },
-            { "PresentationFramework", new[] { "System.Windows.FrameworkElement" } },
+            { "PresentationFramework", new[] { "System.Windows.FrameworkElement", "System.Windows.Window" } },
         };
 
         private static readonly Dictionary<string, Assembly> Made = new Dictionary<string, Assembly>();
