@@ -144,21 +144,6 @@ namespace Reegenerator.Tests
         {
             Ide ide = Example.Open();
             Assert.True(ide.RunCustomTool(Example.Item(ide, "RenderersLibrary/Seasons.rgt")));
-            File.WriteAllText(InFolder(ide, "RenderersLibrary/PropertySnippet.cs"), @"namespace RenderersLibrary
-{
-    using Jalrovel.Reegenerator.Generators;
-
-    [CodeSnippet(ReplacementMode = CodeSnippetAttribute.ReplacementModes.ReplaceSelecteedLines, CodeAnchorExpression = ""^prop$"")]
-    public class PropertySnippet : CodeRenderer
-    {
-        public override RenderResults Render()
-        {
-            Output.Write(""public int Value { get; set; }"");
-            return GetResults();
-        }
-    }
-}");
-            ide.Model.FindProject(@"RenderersLibrary\RenderersLibrary.csproj").AddFile(InFolder(ide, "RenderersLibrary/PropertySnippet.cs"), null);
             File.WriteAllText(InFolder(ide, "ClassLibrary/Class1.cs"), "class C\n{\n    prop\n}\n");
             DocumentModel document = ide.OpenDocument(InFolder(ide, "ClassLibrary/Class1.cs"));
             document.Anchor = document.OffsetOf(3, 5);
