@@ -103,53 +103,55 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
             Script script = this.textView.TextBuffer.GetScript().Script;
             List<SyntaxError> currentErrors = script.AllErrors;
             // Every change rebuilds the list, so entries follow the errors as they move or change.
-            ClearErrors();
-
-            string fileName = this.textView.TextBuffer.Properties.GetProperty<ITextDocument>(typeof(ITextDocument)).FilePath;
-            foreach (SyntaxError error in currentErrors)
             {
-                ErrorTask task =
-                    new ErrorTask()
-                        {
-                            Category = TaskCategory.BuildCompile,
-                            Priority = TaskPriority.Normal,
-                            Document = fileName,
-                            ErrorCategory = TaskErrorCategory.Error,
-                            Text = error.Message,
-                        };
+                ClearErrors();
 
-                // Clamp the error span to the script and convert its position to line/column.
-                int position = error.Position;
-                // Positions are clamped into the script. For example, with Length 10, a
-                // position of 12 becomes 9, and a length of 5 from there shrinks to 1.
-                if (position >= script.Length)
+                string fileName = this.textView.TextBuffer.Properties.GetProperty<ITextDocument>(typeof(ITextDocument)).FilePath;
+                foreach (SyntaxError error in currentErrors)
                 {
-                    position = script.Length - 1;
-                }
-                if (position < 0)
-                {
-                    position = 0;
-                }
-                int length = error.Length;
-                if (position + length > script.Length)
-                {
-                    length = script.Length - position;
-                }
+                    ErrorTask task =
+                        new ErrorTask()
+                            {
+                                Category = TaskCategory.BuildCompile,
+                                Priority = TaskPriority.Normal,
+                                Document = fileName,
+                                ErrorCategory = TaskErrorCategory.Error,
+                                Text = error.Message,
+                            };
 
-                Span span = new Span(position, length);
-                task.Line = this.textView.TextBuffer.CurrentSnapshot.GetLineNumberFromPosition(span.Start);
-                // Column is the offset from the start of its line, so OnTaskNavigate can
-                // rebuild the position from line and column.
-                task.Column = span.Start - (int)this.textView.TextBuffer.CurrentSnapshot.GetLineFromLineNumber(task.Line).Start;
+                    // Clamp the error span to the script and convert its position to line/column.
+                    int position = error.Position;
+                    // Positions are clamped into the script. For example, with Length 10, a
+                    // position of 12 becomes 9, and a length of 5 from there shrinks to 1.
+                    if (position >= script.Length)
+                    {
+                        position = script.Length - 1;
+                    }
+                    if (position < 0)
+                    {
+                        position = 0;
+                    }
+                    int length = error.Length;
+                    if (position + length > script.Length)
+                    {
+                        length = script.Length - position;
+                    }
 
-                task.Navigate += OnTaskNavigate;
-                this.errorList.Tasks.Add(task);
-                previousErrors.Add(task);
+                    Span span = new Span(position, length);
+                    task.Line = this.textView.TextBuffer.CurrentSnapshot.GetLineNumberFromPosition(span.Start);
+                    // Column is the offset from the start of its line, so OnTaskNavigate can
+                    // rebuild the position from line and column.
+                    task.Column = span.Start - (int)this.textView.TextBuffer.CurrentSnapshot.GetLineFromLineNumber(task.Line).Start;
 
-                // EdgeNegative keeps the squiggle from growing when text is typed at its end.
-                ITrackingSpan tagSpan = this.textView.TextBuffer.CurrentSnapshot.CreateTrackingSpan(span, SpanTrackingMode.EdgeNegative);
-                this.squiggleTagger.CreateTagSpan(tagSpan, new ErrorTag("syntax error", error.Message));
-                previousSquiggles.Add(new TrackingTagSpan<IErrorTag>(tagSpan, new ErrorTag("syntax error", error.Message)));
+                    task.Navigate += OnTaskNavigate;
+                    this.errorList.Tasks.Add(task);
+                    previousErrors.Add(task);
+
+                    // EdgeNegative keeps the squiggle from growing when text is typed at its end.
+                    ITrackingSpan tagSpan = this.textView.TextBuffer.CurrentSnapshot.CreateTrackingSpan(span, SpanTrackingMode.EdgeNegative);
+                    this.squiggleTagger.CreateTagSpan(tagSpan, new ErrorTag("syntax error", error.Message));
+                    previousSquiggles.Add(new TrackingTagSpan<IErrorTag>(tagSpan, new ErrorTag("syntax error", error.Message)));
+                }
             }
         }
 
