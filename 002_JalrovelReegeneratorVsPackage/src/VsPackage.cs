@@ -396,7 +396,7 @@ namespace Jalrovel.Reegenerator.VsPackage
                     // the setting applies to the current user only.
                     using (RegistryKey key = Registry.CurrentUser.CreateSubKey(string.Format(@"Software\Classes\{0}", extension)))
                     {
-                        key.SetValue("PeceivedType", "text");
+                        key.SetValue("PerceivedType", "text");
                         string iconPath = Path.Combine(Path.GetDirectoryName(this.GetType().Assembly.Location), "Renderer.ico");
                         key.CreateSubKey("DefaultIcon").SetValue(string.Empty, iconPath);
                         // The open command starts the same devenv executable as the running IDE,
