@@ -264,59 +264,9 @@ namespace VisualStudio
             get { return offset - model.LineStarts[Line - 1] + 1; }
         }
 
-        public int DisplayColumn
-        {
-            get { return LineCharOffset; }
-        }
-
-        public int VirtualCharOffset
-        {
-            get { return LineCharOffset; }
-        }
-
         public int AbsoluteCharOffset
         {
             get { return offset + 1; }
-        }
-
-        public bool AtStartOfDocument
-        {
-            get { return offset == 0; }
-        }
-
-        public bool AtEndOfDocument
-        {
-            get { return offset == model.Text.Length; }
-        }
-
-        public bool AtStartOfLine
-        {
-            get { return LineCharOffset == 1; }
-        }
-
-        public bool AtEndOfLine
-        {
-            get { return offset == model.LineEnd(Line); }
-        }
-
-        public int LineLength
-        {
-            get { return model.LineEnd(Line) - model.LineStarts[Line - 1]; }
-        }
-
-        public bool EqualTo(TextPoint Point)
-        {
-            return offset == OffsetOf(Point);
-        }
-
-        public bool LessThan(TextPoint Point)
-        {
-            return offset < OffsetOf(Point);
-        }
-
-        public bool GreaterThan(TextPoint Point)
-        {
-            return offset > OffsetOf(Point);
         }
 
         public EditPoint CreateEditPoint()
@@ -334,34 +284,9 @@ namespace VisualStudio
             offset = model.LineEnd(Line);
         }
 
-        public void StartOfDocument()
-        {
-            offset = 0;
-        }
-
-        public void EndOfDocument()
-        {
-            offset = model.Text.Length;
-        }
-
         public void LineDown(int Count)
         {
             offset = model.OffsetOf(Line + Count, 1);
-        }
-
-        public void LineUp(int Count)
-        {
-            offset = model.OffsetOf(Line - Count, 1);
-        }
-
-        public void CharLeft(int Count)
-        {
-            offset = Math.Max(0, offset - Count);
-        }
-
-        public void CharRight(int Count)
-        {
-            offset = Math.Min(model.Text.Length, offset + Count);
         }
 
         public void MoveToPoint(TextPoint Point)
@@ -372,11 +297,6 @@ namespace VisualStudio
         public void MoveToLineAndOffset(int Line, int Offset)
         {
             offset = model.OffsetOf(Line, Offset);
-        }
-
-        public void MoveToAbsoluteOffset(int Offset)
-        {
-            offset = Math.Max(0, Math.Min(model.Text.Length, Offset - 1));
         }
 
         /// <summary> The end offset of a point or a character count from here. </summary>
@@ -442,11 +362,6 @@ namespace VisualStudio
             get { return model.Anchor == model.Active; }
         }
 
-        public bool IsActiveEndGreater
-        {
-            get { return model.Active > model.Anchor; }
-        }
-
         public string Text
         {
             get { return model.Text.Substring(Math.Min(model.Anchor, model.Active), Math.Abs(model.Active - model.Anchor)); }
@@ -473,16 +388,6 @@ namespace VisualStudio
             get { return (VirtualPoint)PointNode.Create(ide, model, Math.Max(model.Anchor, model.Active)); }
         }
 
-        public int CurrentLine
-        {
-            get { return model.LineOf(model.Active); }
-        }
-
-        public int CurrentColumn
-        {
-            get { return model.Active - model.LineStarts[CurrentLine - 1] + 1; }
-        }
-
         public void MoveToLineAndOffset(int Line, int Offset, bool Extend)
         {
             model.Active = model.OffsetOf(Line, Offset);
@@ -499,12 +404,6 @@ namespace VisualStudio
             {
                 model.Anchor = model.Active;
             }
-        }
-
-        public void SelectAll()
-        {
-            model.Anchor = 0;
-            model.Active = model.Text.Length;
         }
 
         public void Insert(string Text, int vsInsertFlagsCollapseToEndValue)
@@ -623,21 +522,12 @@ namespace VisualStudio
         {
             buildEvents.RaiseBegin(scope, action);
         }
-
-        internal void RaiseBuildDone(vsBuildScope scope, vsBuildAction action)
-        {
-            buildEvents.RaiseDone(scope, action);
-        }
     }
 
     /// <summary> EnvDTE.DocumentEvents. </summary>
     public class DocumentEventsNode
     {
         public event _dispDocumentEvents_DocumentSavedEventHandler DocumentSaved;
-
-        public event _dispDocumentEvents_DocumentOpenedEventHandler DocumentOpened;
-
-        public event _dispDocumentEvents_DocumentClosingEventHandler DocumentClosing;
 
         internal void Raise(Document document)
         {
@@ -650,16 +540,9 @@ namespace VisualStudio
     {
         public event _dispBuildEvents_OnBuildBeginEventHandler OnBuildBegin;
 
-        public event _dispBuildEvents_OnBuildDoneEventHandler OnBuildDone;
-
         internal void RaiseBegin(vsBuildScope scope, vsBuildAction action)
         {
             OnBuildBegin?.Invoke(scope, action);
-        }
-
-        internal void RaiseDone(vsBuildScope scope, vsBuildAction action)
-        {
-            OnBuildDone?.Invoke(scope, action);
         }
     }
 }

@@ -169,21 +169,6 @@ namespace VisualStudio
             ppHierarchy = project == null ? null : Ide.GetHierarchy(project);
             return project == null ? E_FAIL : S_OK;
         }
-
-        public int GetUniqueNameOfProject(IVsHierarchy pHierarchy, out string pbstrUniqueName)
-        {
-            var node = ComProxy.TargetOf(pHierarchy) as ProjectHierarchyNode;
-            pbstrUniqueName = node == null ? null : node.Project.UniqueName;
-            return node == null ? E_FAIL : S_OK;
-        }
-
-        public int GetSolutionInfo(out string pbstrSolutionDirectory, out string pbstrSolutionFile, out string pbstrUserOptsFile)
-        {
-            pbstrSolutionDirectory = Ide.Model.Directory + Path.DirectorySeparatorChar;
-            pbstrSolutionFile = Ide.Model.FullName;
-            pbstrUserOptsFile = Path.ChangeExtension(Ide.Model.FullName, ".suo");
-            return S_OK;
-        }
     }
 
     /// <summary> A project as IVsHierarchy (its root, then one node per item) and IVsBuildPropertyStorage. </summary>

@@ -114,11 +114,6 @@ namespace VisualStudio
             get { return "17.0"; }
         }
 
-        public string Edition
-        {
-            get { return "Stand-in"; }
-        }
-
         /// <summary> The IDE's program: the host program of the stand-in. </summary>
         public string FullName
         {
@@ -134,20 +129,6 @@ namespace VisualStudio
         {
             get { return Dte; }
         }
-
-        public DTE Application
-        {
-            get { return Dte; }
-        }
-
-        public vsIDEMode Mode
-        {
-            get { return vsIDEMode.vsIDEModeDesign; }
-        }
-
-        public bool SuppressUI { get; set; } = true;
-
-        public bool UserControl { get; set; }
 
         public EnvDTE.Solution Solution
         {
@@ -219,21 +200,6 @@ namespace VisualStudio
         public ToolWindows ToolWindows
         {
             get { return ComProxy.Create<ToolWindows>(new ToolWindowsNode(this)); }
-        }
-
-        public StatusBar StatusBar
-        {
-            get { return ComProxy.Create<StatusBar>(new StatusBarNode(this)); }
-        }
-
-        public Window OpenFile(string viewKind, string fileName)
-        {
-            return GetDocument(OpenDocument(fileName)).ActiveWindow;
-        }
-
-        public bool get_IsOpenFile(string viewKind, string fileName)
-        {
-            return OpenDocuments.Any(d => string.Equals(d.FullName, Path.GetFullPath(fileName), StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary> Runs a named IDE command; the stand-in knows the few the project's code calls. </summary>
@@ -340,10 +306,6 @@ namespace VisualStudio
     {
         public bool IsOpen { get; private set; }
 
-        public bool IsStrict { get; private set; }
-
-        public bool IsAborted { get; private set; }
-
         /// <summary> The names of the contexts closed so far, in order. </summary>
         public List<string> Closed { get; } = new List<string>();
 
@@ -356,7 +318,6 @@ namespace VisualStudio
                 throw new InvalidOperationException("An undo context is already open.");
             }
             IsOpen = true;
-            IsStrict = Strict;
             name = Name;
         }
 
@@ -364,12 +325,6 @@ namespace VisualStudio
         {
             IsOpen = false;
             Closed.Add(name);
-        }
-
-        public void SetAborted()
-        {
-            IsAborted = true;
-            IsOpen = false;
         }
     }
 
@@ -389,28 +344,6 @@ namespace VisualStudio
         public bool CheckOutItem(string itemName)
         {
             return true;
-        }
-    }
-
-    /// <summary> EnvDTE.StatusBar: its text goes to the console. </summary>
-    public class StatusBarNode
-    {
-        private readonly Ide ide;
-
-        public StatusBarNode(Ide ide)
-        {
-            this.ide = ide;
-        }
-
-        public string Text { get; set; }
-
-        public void Progress(bool InProgress, string Label, int AmountCompleted, int Total)
-        {
-        }
-
-        public void Clear()
-        {
-            Text = string.Empty;
         }
     }
 

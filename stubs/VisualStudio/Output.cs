@@ -52,11 +52,6 @@ namespace VisualStudio
             }
             return VSConstants.S_OK;
         }
-
-        public int DeletePane(ref Guid rguidPane)
-        {
-            return panes.Remove(rguidPane) ? VSConstants.S_OK : VSConstants.E_FAIL;
-        }
     }
 
     /// <summary> IVsOutputWindowPane. </summary>

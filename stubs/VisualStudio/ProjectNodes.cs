@@ -207,15 +207,6 @@ namespace VisualStudio
         {
             return ide.GetProjectItem(project.AddFile(FileName, parent));
         }
-
-        /// <summary> Copies a file into the folder, then adds it. </summary>
-        public ProjectItem AddFromFileCopy(string FilePath)
-        {
-            string folder = parent == null ? project.Directory : (parent.IsFolder ? parent.FullPath : Path.GetDirectoryName(parent.FullPath));
-            string target = Path.Combine(folder, Path.GetFileName(FilePath));
-            File.Copy(FilePath, target, true);
-            return AddFromFile(target);
-        }
     }
 
     /// <summary> EnvDTE.ProjectItem: a file or folder of a project. </summary>
@@ -341,11 +332,6 @@ namespace VisualStudio
             }
         }
 
-        public bool get_IsOpen(string ViewKind)
-        {
-            return Document != null;
-        }
-
         /// <summary> Opens the file in an editor. </summary>
         public Window Open(string ViewKind)
         {
@@ -375,10 +361,6 @@ namespace VisualStudio
             {
                 File.Delete(item.FullPath);
             }
-        }
-
-        public void ExpandView()
-        {
         }
     }
 
@@ -560,26 +542,10 @@ namespace VisualStudio
             get { return prjReferenceType.prjReferenceTypeAssembly; }
         }
 
-        public Project SourceProject
-        {
-            get
-            {
-                if (!IsProject)
-                {
-                    return null;
-                }
-                string full = System.IO.Path.GetFullPath(System.IO.Path.Combine(project.Directory, ((string)element.Attribute("Include")).Replace('\\', System.IO.Path.DirectorySeparatorChar)));
-                ProjectModel source = ide.Model.Projects.FirstOrDefault(p => p.FullName == full);
-                return source == null ? null : ide.GetProject(source);
-            }
-        }
-
         public Project ContainingProject
         {
             get { return ide.GetProject(project); }
         }
-
-        public bool CopyLocal { get; set; } = true;
 
         public void Remove()
         {

@@ -149,7 +149,6 @@ namespace VisualStudio
             string configuration = SolutionConfiguration.Split('|')[0];
             ide.EventsTarget.RaiseBuildBegin(vsBuildScope.vsBuildScopeProject, vsBuildAction.vsBuildActionBuild);
             LastBuildInfo = new Builder(ide, configuration).Build(project) ? 0 : 1;
-            ide.EventsTarget.RaiseBuildDone(vsBuildScope.vsBuildScopeProject, vsBuildAction.vsBuildActionBuild);
         }
 
         public void Build(bool WaitForBuildToFinish)
@@ -159,7 +158,6 @@ namespace VisualStudio
             LastBuildInfo = ide.Model.Projects
                 .Where(p => !ide.Model.NotBuilt.Contains(ide.Model.ActiveConfiguration + "|" + p.UniqueName))
                 .Count(p => !builder.Build(p));
-            ide.EventsTarget.RaiseBuildDone(vsBuildScope.vsBuildScopeSolution, vsBuildAction.vsBuildActionBuild);
         }
 
         /// <summary> Builds, then starts debugging: the stand-in has no debugger, so it records and prints what would start. </summary>
