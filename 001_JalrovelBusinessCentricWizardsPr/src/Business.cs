@@ -21,7 +21,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
             {
                 return false;
             }
-            BusinessWizardForm wizardForm = new BusinessWizardForm(DTE.Solution, replacementsDictionary["$safeprojectname$"]);
+            using BusinessWizardForm wizardForm = new BusinessWizardForm(DTE.Solution, replacementsDictionary["$safeprojectname$"]);
             if(wizardForm.ShowDialog() != DialogResult.OK)
             {
                 return false;

@@ -17,7 +17,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
 				return false;
 			}
 
-			UIWebSiteWizardForm form = new UIWebSiteWizardForm(DTE.Solution);
+			using UIWebSiteWizardForm form = new UIWebSiteWizardForm(DTE.Solution);
 
 			// Cancelling the dialog returns false before any parameter, reference or post-build
 			// change is made.
@@ -63,7 +63,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
             // $(TargetPath) is left for the build to expand, so the copy always takes the
             // provider's current output into the site's Bin folder.
             postBuildEvent += String.Format(
-                "copy $(TargetPath) {0}\\Bin", localDestination);
+                "copy \"$(TargetPath)\" \"{0}\\Bin\"", localDestination);
 
             providerProject.PostBuildEvent = postBuildEvent;
         }

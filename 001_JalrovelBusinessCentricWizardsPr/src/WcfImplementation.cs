@@ -17,7 +17,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
             if ( !base.OnRunStarted( replacementsDictionary ) )
                 return false;
 
-            WcfImplementationWizardForm form = new WcfImplementationWizardForm( DTE.Solution );
+            using WcfImplementationWizardForm form = new WcfImplementationWizardForm( DTE.Solution );
 
             if ( form.ShowDialog() != DialogResult.OK )
                 return false;

@@ -14,7 +14,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
             {
                 return false;
             }
-            WebServiceImplementationWizardForm wizardForm = new WebServiceImplementationWizardForm(DTE.Solution);
+            using WebServiceImplementationWizardForm wizardForm = new WebServiceImplementationWizardForm(DTE.Solution);
             if (wizardForm.ShowDialog() != DialogResult.OK)
             {
                 return false;

@@ -14,7 +14,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
 				return false;
 			}
 
-			WebServiceProviderWizardForm form = new WebServiceProviderWizardForm(DTE.Solution);
+			using WebServiceProviderWizardForm form = new WebServiceProviderWizardForm(DTE.Solution);
 
 			// Cancelling returns false before parameters or references are touched.
 			if (form.ShowDialog() != DialogResult.OK)

@@ -25,7 +25,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
                 return false;
             }
 
-            var form = new WebServicesSiteWizardForm(DTE.Solution);
+            using var form = new WebServicesSiteWizardForm(DTE.Solution);
             // Cancelling the dialog returns false before anything is recorded or changed.
             if (form.ShowDialog() != DialogResult.OK)
             {
@@ -61,7 +61,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
 
             // Appends a copy of the provider's build output into the new site's Bin folder, so the
             // site can load the provider without referencing it.
-            postBuildEvent += string.Format("copy $(TargetPath) {0}\\Bin", compressedProjectPath);
+            postBuildEvent += string.Format("copy \"$(TargetPath)\" \"{0}\\Bin\"", compressedProjectPath);
 
             databaseProviderProject.PostBuildEvent = postBuildEvent;
 

@@ -60,7 +60,7 @@ namespace Reegenerator.Tests
             Assert.Equal(wizard, Project(ide, "New").CustomProperties["RgenProjectType"]);
             foreach (string role in roles)
             {
-                string postBuild = providers.Split(' ').Contains(role) ? @"copy $(TargetPath) New\Bin" : string.Empty;
+                string postBuild = providers.Split(' ').Contains(role) ? @"copy ""$(TargetPath)"" ""New\Bin""" : string.Empty;
                 Assert.Equal(postBuild, Project(ide, Roles[role][2]).PostBuildEvent);
             }
             Assert.DoesNotContain("$", File.ReadAllText(Path.Combine(ide.Model.Directory, "New", "New.csproj")).Replace("$(", string.Empty));
