@@ -49,7 +49,7 @@ namespace Jalrovel.Reegenerator.VsPackage
                 }
                 return this.OnEdit(context.PropertyDescriptor, value);
             }
-            return base.EditValue(provider, value);
+            return base.EditValue(context, provider, value);
         }
 
         /// <summary>

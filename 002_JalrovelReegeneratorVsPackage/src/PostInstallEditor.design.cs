@@ -30,7 +30,7 @@ namespace Jalrovel.Reegenerator.VsPackage
                 }
                 return OnEdit(context.PropertyDescriptor, value);
             }
-            return base.EditValue(provider, value);
+            return base.EditValue(context, provider, value);
         }
 
         protected override object OnEdit(PropertyDescriptor propertyDescriptor, object value)
@@ -47,7 +47,7 @@ namespace Jalrovel.Reegenerator.VsPackage
                 // message box.
                 start.Verb = "runas";
                 start.WindowStyle = ProcessWindowStyle.Normal;
-                Process process = Process.Start(start);
+                using Process process = Process.Start(start);
                 // Blocks the property grid until the elevated process exits.
                 process.WaitForExit();
             }

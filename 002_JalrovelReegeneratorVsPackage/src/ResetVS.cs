@@ -50,7 +50,7 @@ namespace Jalrovel.Reegenerator.VsPackage
             if(string.IsNullOrEmpty(vsPath))
                return;
             vsPath = Path.Combine(vsPath, "devenv.exe");
-            Process proc = new Process();
+            using Process proc = new Process();
             proc.StartInfo = new ProcessStartInfo(vsPath, "/installvstemplates");
             proc.StartInfo.WindowStyle = ProcessWindowStyle.Minimized;
             proc.StartInfo.CreateNoWindow = true;
@@ -96,7 +96,7 @@ namespace Jalrovel.Reegenerator.VsPackage
             }
             // Removing " (x86)" redirects the path to the non-x86 Program Files folder.
             vsPath = vsPath.Replace(@"\\", @"\").Replace(" (x86)", string.Empty);
-            Process proc = new Process();
+            using Process proc = new Process();
             proc.StartInfo = new ProcessStartInfo(Path.Combine(vsPath, "HelpLibManager.exe"), commandLine);
             proc.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
             proc.Start();

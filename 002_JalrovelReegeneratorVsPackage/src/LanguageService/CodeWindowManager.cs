@@ -29,13 +29,13 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService {
 			int hr = VSConstants.S_OK;
 			IVsTextView textView;
 
-			// The secondary view is tried only if the primary succeeded. The last HRESULT is
-			// returned, including a failure when there is no secondary view.
+			// The secondary view is tried only if the primary succeeded. A code window that is not
+			// split has no secondary view, which is no failure.
 			if (ErrorHandler.Succeeded(hr = CodeWindow.GetPrimaryView(out textView))) {
 				hr = OnNewView(textView);
 			} // if
 			if (ErrorHandler.Succeeded(hr)) {
-				if (ErrorHandler.Succeeded(hr = CodeWindow.GetSecondaryView(out textView))) {
+				if (ErrorHandler.Succeeded(CodeWindow.GetSecondaryView(out textView)) && textView != null) {
 					hr = OnNewView(textView);
 				} // if
 			} // if

@@ -329,6 +329,7 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
                     else
                     {
                         this.activeSession.Dismiss();
+                        return this.nextCommandTarget.Exec(pguidCmdGroup, nCmdID, nCmdexecopt, pvaIn, pvaOut);
                     }
                     return VSConstants.S_OK;
                 }

@@ -70,7 +70,11 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
         #region Text view and text buffer event handlers
         private void OnTextViewClosed(object sender, EventArgs e)
         {
+            // The buffer may outlive the view, so the presenter lets go of it and of the error list.
             ClearErrors();
+            this.textView.TextBuffer.Changed -= OnTextBufferChanged;
+            this.textView.Closed -= OnTextViewClosed;
+            this.errorList.Dispose();
         }
 
         private void OnTextBufferChanged(object sender, TextContentChangedEventArgs e)

@@ -107,6 +107,7 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService {
 			// The raw interface pointer becomes a managed object; the cast throws
 			// InvalidCastException if it does not implement I.
 			I result = (I)Marshal.GetObjectForIUnknown(rSvc);
+			Marshal.Release(rSvc);
 			return result;
 		} // QueryService<>()
 
@@ -284,6 +285,10 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService {
 		/// </summary>
 		public override Microsoft.VisualStudio.Package.AuthoringScope ParseSource(Microsoft.VisualStudio.Package.ParseRequest req) {
 			Source source = GetSource(req.FileName) as Source;
+			// A request for a file closed meanwhile, or for another kind of source, has nothing to parse.
+			if (source == null) {
+				return null;
+			} // if
 
 			// The script is replaced before outlining and error reporting, which both read the new
 			// one. It runs on the background parse thread.

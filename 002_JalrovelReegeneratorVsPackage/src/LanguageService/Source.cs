@@ -254,6 +254,10 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
             // RDT_NoLock looks up the hierarchy and item ID without holding a lock on the
             // document.
             runningDocumentTable.FindAndLockDocument((uint)_VSRDTFLAGS.RDT_NoLock, GetFilePath(), out _hierarchy, out itemId, out docData, out _);
+            if (docData != IntPtr.Zero)
+            {
+                Marshal.Release(docData);
+            }
 
             Microsoft.VisualStudio.OLE.Interop.IServiceProvider itemContextSp;
             itemContextSvc.GetItemContext(_hierarchy, itemId, out itemContextSp);
@@ -266,6 +270,7 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
             // it is bound to this project item rather than to the whole solution.
             itemContextSp.QueryService(ref sidType, ref iidType, out unknownPtr);
             IntellisenseProjectManager = (IVsIntellisenseProjectManager) Marshal.GetObjectForIUnknown(unknownPtr);
+            Marshal.Release(unknownPtr);
 
             IVsContainedLanguageFactory factory;
 
@@ -280,14 +285,17 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
         {
             get 
             {
-                // The language is resolved once from the Template directive (C# when absent) and
-                // cached; later edits to the Language attribute do not change it.
+                // The language is resolved once from the Template directive (C# when absent, empty
+                // or not supported) and cached; later edits to the Language attribute do not change it.
                 if (_containedLanguageSettings == null)
                 {
                     // Upper-cased so the lookup in ContainedLanguages matches keys such as "C#"
                     // regardless of how the user wrote the attribute.
-                    var language = (Script.TemplateDirective == null ? "C#" : Script.TemplateDirective.Language.ToUpper());
-                    _containedLanguageSettings = Service.ContainedLanguages[language];
+                    var language = (Script.TemplateDirective == null || string.IsNullOrEmpty(Script.TemplateDirective.Language) ? "C#" : Script.TemplateDirective.Language.ToUpper());
+                    if (!Service.ContainedLanguages.TryGetValue(language, out _containedLanguageSettings))
+                    {
+                        _containedLanguageSettings = Service.ContainedLanguages["C#"];
+                    }
                 }
                 return _containedLanguageSettings;
             }
@@ -374,8 +382,10 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
             // The handler captures the replaced element spans that AssembleScript reports, pairing
             // each region of the template with its position in the generated code.
             List < Script.ElementReplaceEventArgs.ElementReplace > replaces = null;
-            Script.ReplaceHandler += (eventArgs) => replaces = eventArgs.ReplacedElements;
+            Script.ElementReplaceHandler replaceHandler = (eventArgs) => replaces = eventArgs.ReplacedElements;
+            Script.ReplaceHandler += replaceHandler;
             string assemblyCode = Script.AssembleScript(item, typeof(RenderResults));
+            Script.ReplaceHandler -= replaceHandler;
 
             // The generated code must be in the secondary buffer before its positions are turned
             // into line and column values below.
@@ -431,7 +441,7 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
 
         /// <summary>
         /// Maps a secondary-buffer token to the primary buffer through the first mapping that
-        /// wholly contains it. Columns are shifted only when the token ends on the mapping's last
+        /// wholly contains it. Columns are shifted only when the token starts on the mapping's first
         /// line; otherwise the column is kept as is. When no mapping contains it, ptsPrimaryToken
         /// is left untouched and S_OK is still returned.
         /// </summary>
@@ -451,7 +461,7 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
 
                         // Example: span2 starts at column 8 and span1 at column 2; a token at
                         // column 12 on that line maps to column 6.
-                        if (tsSecondaryToken.iEndLine == map.tspSpans.span2.iEndLine)
+                        if (tsSecondaryToken.iStartLine == map.tspSpans.span2.iStartLine)
                             ptsPrimaryToken[0].iStartIndex = map.tspSpans.span1.iStartIndex + (tsSecondaryToken.iStartIndex - map.tspSpans.span2.iStartIndex);
                         else
                             ptsPrimaryToken[0].iStartIndex = tsSecondaryToken.iStartIndex;
@@ -527,6 +537,7 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
             ErrorHandler.ThrowOnFailure(provider.CreateIntellisenseHost(BufferCoordinator, ref iidHost, out unknownPtr));
 
             var intellisenseHost = (IVsTextViewIntellisenseHost)Marshal.GetObjectForIUnknown(unknownPtr);
+            Marshal.Release(unknownPtr);
 
             IVsTextViewFilter filter;
 

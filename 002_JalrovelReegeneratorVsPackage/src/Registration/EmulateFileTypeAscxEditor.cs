@@ -71,10 +71,9 @@ namespace Jalrovel.Reegenerator.VsPackage.Registration
         }
 
         public override void Unregister(RegistrationContext context) {
-            // These two remove the whole Extensions key of each editor, not only this extension's
-            // value.
-            context.RemoveKey(@"Editors\{25B02EE5-DB4E-48bd-A9BB-4FD280EB058B}\Extensions");
-            context.RemoveKey(@"Editors\{F390D63C-F7D8-4E74-AA04-57C1ECF53D4D}\Extensions");
+            // The editors' Extensions keys are shared, so only this extension's value is removed.
+            context.RemoveValue(@"Editors\{25B02EE5-DB4E-48bd-A9BB-4FD280EB058B}\Extensions", Extension);
+            context.RemoveValue(@"Editors\{F390D63C-F7D8-4E74-AA04-57C1ECF53D4D}\Extensions", Extension);
             context.RemoveKey(@"Languages\File Extensions\." + Extension);
             context.RemoveKey(@"Projects\{E24C65DC-7377-472b-9ABA-BC803B73C61A}\FileExtensions\." + Extension);
             context.RemoveKey(@"Projects\{E24C65DC-7377-472b-9ABA-BC803B73C61A}\RelatedFiles\." + Extension);

@@ -298,7 +298,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 		{
 			// Resolves which file to scan for generator types. ProjectPath and ProjectName build a project and
 			// use its build output, AssemblyPath uses the expanded path directly, and AssemblyName uses the
-			// code base of the assembly name as a URL. Any other choice leaves the file null.
+			// file of the assembly loaded by that name. Any other choice leaves the file null.
 			string fileTocheck = null;
 			switch (rar.ItemElementName)
 			{
@@ -321,7 +321,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 					break;
 				case ItemChoiceType.AssemblyName:
 					var a = new System.Reflection.AssemblyName (rar.Item);
-					fileTocheck = new Microsoft.VisualStudio.Shell.Url (a.CodeBase).AbsoluteUrl;
+					fileTocheck = System.Reflection.Assembly.Load (a).Location;
 
 					break;
 			}
@@ -379,9 +379,11 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 				var projectItem = Wrappers.ProjectItem.FromProjectItem (ProjectItem);
 				var allTypes = GetCodeGeneratorsTypeInfo (projectItem, rar);
 
-				// The class is matched by exact full name. With no match, rti is null and the
-				// descriptor exposes no properties.
+				// The class is matched by exact full name. With no match, rti is null, the
+				// descriptor exposes no properties and the row is in error.
 				var rti = allTypes != null ? allTypes.FirstOrDefault (t => t.FullName == rar.ClassName) : null;
+				if (rti == null)
+					row ["errorMessage"] = "Renderer class cannot be found";
 
 				row ["rctd"] = new RendererCustomTypeDescriptor (rti, rar);
 			}
@@ -455,7 +457,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 		{
 			if (e.RowIndex == rowIndexHighlighted)
 			{
-				var p = new Pen (Color.DarkBlue, 2);
+				using var p = new Pen (Color.DarkBlue, 2);
 				// The line sits one pixel above the target row's top, marking where the dragged
 				// row will land.
 				e.Graphics.DrawLine (p, e.RowBounds.Left, e.RowBounds.Top - 1, e.RowBounds.Right, e.RowBounds.Top - 1);
@@ -632,7 +634,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 			// All generators have different extension
 			var duplicatedExtensions =
 				activeRows.Select (r => r ["Extension"] == DBNull.Value ? String.Empty : ((string) r ["Extension"]).TrimStart (".".ToCharArray ()))
-					.GroupBy (ext => ext)
+					.GroupBy (ext => ext, StringComparer.OrdinalIgnoreCase)
 					.Where (g => g.Count () > 1)
 					.Select (g => g.Key);
 

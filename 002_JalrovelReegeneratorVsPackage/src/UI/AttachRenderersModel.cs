@@ -458,8 +458,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                                     common.Extension = null;
                                 }
                                 common.Properties =
-                                    common
-                                    .Properties
+                                    (common.Properties ?? new List<RgenAttachedRendererProperty>())
                                     .Intersect(renderer.Properties ?? new List<RgenAttachedRendererProperty>())
                                     .ToList();
                                 continue;

@@ -24,7 +24,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 	{
 		/// <summary>
 		/// Trace listener that appends to a text box and keeps the caret at the end so the newest
-		/// output stays in view.
+		/// output stays in view. Output written on another thread is handed to the box's thread.
 		/// </summary>
 		public class TextBoxTraceListener : TraceListener
 		{
@@ -45,6 +45,11 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 			}
 			public override void Write(string message)
 			{
+				if (TextBox.InvokeRequired)
+				{
+					TextBox.Invoke(new Action<string>(Write), message);
+					return;
+				}
 				TextBox.AppendText(message);
 				TextBox.Select(TextBox.Text.Length, 0);
 				TextBox.ScrollToCaret();
@@ -117,8 +122,8 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 				{
 					_tvProjectItems.Nodes[0].EnsureVisible();
 				}
+				Cursor = Cursors.Default;
 			}
-			Cursor = Cursors.Default;
 		}
 
 		/// <summary>
@@ -201,8 +206,9 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 				Invoke(new SetLVItemImageDelegate(SetLVItemImage), listViewItem, "Success16");
 				_successCount++;
 			}
-			catch
+			catch (Exception ex)
 			{
+				Trace.WriteLine(ex.Message);
 				Invoke(new SetLVItemImageDelegate(SetLVItemImage), listViewItem, "Error16");
 				_failCount++;
 			}

@@ -153,6 +153,12 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 		/// <returns></returns>
 		[DllImport("Comctl32.dll", CharSet=CharSet.Auto)]  
 		private static extern bool ImageList_Draw(HandleRef himl, int i, HandleRef hdcDst, int x, int y, int fStyle);
+
+		/// <summary>
+		/// Destroys an icon handle that the shell handed out
+		/// </summary>
+		[DllImport("user32.dll")]
+		private static extern bool DestroyIcon(IntPtr hIcon);
 		#endregion
 
         public HierarchyExplorer()
@@ -350,9 +356,11 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 				// does not have to exist. Every fallback call appends one more image.
 				SHGetFileInfo(fileName, 256, out shinfo, (uint)shinfoSize, flags);
 
-				// Add the icon using the standard way
+				// Add the icon using the standard way; the list keeps its own copy, so the shell's
+				// handle is destroyed.
 				Icon icon = Icon.FromHandle(shinfo.hIcon);
 				ImageList.Images.Add(icon);
+				DestroyIcon(shinfo.hIcon);
 
 				// Return the index
 				return (ImageList.Images.Count - 1);
@@ -446,6 +454,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 				// The device context is released even if a draw call throws, and before the bitmap
 				// is read by AddStrip.
 				graphics.ReleaseHdc(graphicsHandle);
+				graphics.Dispose();
 			}
 
 			ImageList tempImageList = new ImageList();

@@ -93,16 +93,21 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                             switch (snippet.TypeInfo.CodeSnippetAttribute.ReplacementMode)
                             {
                                 case CodeSnippetAttribute.ReplacementModes.ReplaceCurrentLine:
-                                    // The edit point sits after the anchor word; the anchor itself
-                                    // is not deleted here, and the text is inserted right after
-                                    // it.
-                                    editPoint.MoveToLineAndOffset(anchorInfo.EndLine, anchorInfo.EndLineCharOffset);
+                                    // The text of the anchor's line is removed, line break aside,
+                                    // and the text is inserted in its place.
+                                    editPoint.MoveToLineAndOffset(anchorInfo.StartLine, 1);
+                                    var lineEnd = anchorInfo.TextDocument.CreateEditPoint();
+                                    lineEnd.MoveToLineAndOffset(anchorInfo.EndLine, 1);
+                                    lineEnd.EndOfLine();
+                                    editPoint.Delete(lineEnd);
                                     break;
 
                                 case CodeSnippetAttribute.ReplacementModes.InsertAfterCurrentLine:
-                                    // Insertion happens at the start of the anchor, so the
-                                    // generated text lands before the anchored word.
-                                    editPoint.MoveToLineAndOffset(anchorInfo.StartLine, anchorInfo.StartLineCharOffset);
+                                    // A new line is opened after the anchor's line, so the
+                                    // generated text lands after the anchored word.
+                                    editPoint.MoveToLineAndOffset(anchorInfo.EndLine, 1);
+                                    editPoint.EndOfLine();
+                                    editPoint.Insert(Environment.NewLine);
                                     break;
 
                                 case CodeSnippetAttribute.ReplacementModes.ReplaceSelecteedLines:

@@ -109,6 +109,11 @@ namespace Jalrovel.Reegenerator.Wizards
             {
                 throw new ArgumentNullException("page");
             }
+            // A page not listed here is left alone, even when another Pages owns it.
+            if (IndexOf(page) == -1)
+            {
+                return;
+            }
             // A cancelled removal leaves the page listed and still owned.
             if (InvokeBeforeRemovePage(page))
             {
@@ -195,9 +200,13 @@ namespace Jalrovel.Reegenerator.Wizards
             }
             foreach (Page current in pages)
             {
-                // index++ keeps the inserted pages in their given order. For example, A and B
-                // inserted at 1 end up at 1 and 2.
-                Insert(index++, current);
+                // The index moves on past each inserted page, keeping the pages in their given
+                // order: A and B inserted at 1 end up at 1 and 2. A cancelled page takes no place.
+                Insert(index, current);
+                if (current.Pages == this)
+                {
+                    index++;
+                }
             }
         }
     }

@@ -128,7 +128,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                     // Tab index 1 is the Run tab and any other index is Manage. Switching tabs
                     // resets the check marks, the selection cache, the progress list and the log.
                     this.CurrentState = value == 1 ? RenderersManagerModel.State.RunSelecting : RenderersManagerModel.State.ManageSelecting;
-                    this.Root.RefreshIsChecked();
+                    this.Root?.RefreshIsChecked();
                     this.OnPropertyChanged("RootItems");
                     this.OnSelectedProjectItemsChanged();
                     this.ItemsBeingProcessed = null;
@@ -387,7 +387,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                 // Changing the filter changes which children match, so check states and the
                 // selection are recomputed.
                 this.attachedOnly = value;
-                this.Root.RefreshIsChecked();
+                this.Root?.RefreshIsChecked();
                 this.OnPropertyChanged("AttachedOnly");
                 this.OnPropertyChanged("RootItems");
                 this.OnSelectedProjectItemsChanged();

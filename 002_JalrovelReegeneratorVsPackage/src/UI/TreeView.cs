@@ -72,9 +72,9 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
         public string Name { get; set; }
         /// <summary>
         /// The dotted name is built from the parent chain. For example, root "A" with child "B"
-        /// gives "A.B".
+        /// gives "A.B"; a root with no name adds nothing, so its child "B" gives "B".
         /// </summary>
-        public string FullName { get { return (Parent == null ? string.Empty : Parent.FullName + ".") + Name; } }
+        public string FullName { get { return (Parent == null || Parent.FullName.Length == 0 ? string.Empty : Parent.FullName + ".") + Name; } }
 
         private ObservableCollection<TreeViewNamespace> namespaces = new ObservableCollection<TreeViewNamespace>();
         public ObservableCollection<TreeViewNamespace> Namespaces { get { return this.namespaces; } }
@@ -109,7 +109,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
         }
 
         public string Name { get; private set; }
-        public string FullName { get { return (Parent == null ? string.Empty : Parent.FullName + ".") + Name; } }
+        public string FullName { get { return (Parent == null || Parent.FullName.Length == 0 ? string.Empty : Parent.FullName + ".") + Name; } }
         /// <summary>
         /// Falls back from DisplayName to the type's FullName, then to Name, and finally to the
         /// literal "Empty renderer", so the text is never empty.

@@ -216,7 +216,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 			 select r).ToList().ForEach(r =>
 			 {
 				 // Only a name whose full namespace path matches a loaded type becomes a leaf.
-				 var ti = types.FirstOrDefault(t => t.FullName == fullNamespaceName + '.' + r);
+				 var ti = types.FirstOrDefault(t => t.FullName == (fullNamespaceName.Length > 0 ? fullNamespaceName + "." : string.Empty) + r);
 
 				 if (ti != null)
 				 {

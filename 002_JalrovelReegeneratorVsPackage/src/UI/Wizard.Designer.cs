@@ -68,7 +68,6 @@ namespace Jalrovel.Reegenerator.Wizards
             // btnFinish
             // 
             this.btnFinish.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-            this.btnFinish.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.btnFinish.Enabled = false;
             this.btnFinish.Location = new System.Drawing.Point(293, 17);
             this.btnFinish.Name = "btnFinish";

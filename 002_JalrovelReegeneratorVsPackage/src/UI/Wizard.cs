@@ -160,8 +160,12 @@ namespace Jalrovel.Reegenerator.Wizards
 
         private void _pages_OnBeforeRemovePage(object sender, CancelPageEventArgs e)
         {
-            // Before any page is removed, the wizard moves off the current page: forward if it
-            // can, otherwise back. This happens whichever page is being removed.
+            // Before the active page is removed, the wizard moves off it: forward if it can,
+            // otherwise back. Removing another page leaves the wizard where it is.
+            if (e.Page != this.ActivePage)
+            {
+                return;
+            }
             if (this.btnNext.Enabled)
             {
                 this.btnNext_Click(this, new EventArgs());
@@ -200,7 +204,7 @@ namespace Jalrovel.Reegenerator.Wizards
         private void ActivatePage(int pageIndex)
         {
             Page activePage = this.ActivePage;
-            if (null != activePage)
+            if (null != activePage && this.IsIndexValid(pageIndex))
             {
                 activePage.Visible = false;
             }
@@ -286,7 +290,7 @@ namespace Jalrovel.Reegenerator.Wizards
                     return;
                 }
             }
-            this.btnFinish.DialogResult = DialogResult.OK;
+            base.FindForm().DialogResult = DialogResult.OK;
             base.FindForm().Close();
         }
 

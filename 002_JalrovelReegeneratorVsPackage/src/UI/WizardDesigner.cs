@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Drawing;
 using System.Windows.Forms.Design;
@@ -48,7 +49,7 @@ namespace Jalrovel.Reegenerator.Wizards
             DesignerTransaction designerTransaction = this.CreateDesignerTransaction(designerHost, "Add Page");
             Page page = (Page)designerHost.CreateComponent(typeof(Page));
             this.Control.Pages.Add(page);
-            designerTransaction.Commit();
+            this.CommitDesignerTransaction(designerTransaction);
         }
         private void OnRemovePage(object sender, EventArgs e)
         {
@@ -57,10 +58,13 @@ namespace Jalrovel.Reegenerator.Wizards
                 return;
             }
             DesignerTransaction designerTransaction = this.CreateDesignerTransaction("Remove Page");
-            // The argument is read before Remove runs. The removed page is the one active when the
-            // verb ran, even though removal first moves to another page.
-            this.Control.Pages.Remove(this.Control.ActivePage);
-            designerTransaction.Commit();
+            // The page is read before Remove runs. The removed page is the one active when the
+            // verb ran, even though removal first moves to another page; the designer host then
+            // destroys it, so it is no longer sited or serialized.
+            Page page = this.Control.ActivePage;
+            this.Control.Pages.Remove(page);
+            ((IDesignerHost)base.GetService(typeof(IDesignerHost))).DestroyComponent(page);
+            this.CommitDesignerTransaction(designerTransaction);
         }
         private void OnInsertPage(object sender, EventArgs e)
         {
@@ -69,17 +73,29 @@ namespace Jalrovel.Reegenerator.Wizards
             Page page = (Page)designerHost.CreateComponent(typeof(Page));
             // Inserts at the active page's index, which pushes the active page one place later.
             this.Control.Pages.Insert(this.Control.ActivePageIndex, page);
-            designerTransaction.Commit();
+            this.CommitDesignerTransaction(designerTransaction);
         }
         private DesignerTransaction CreateDesignerTransaction(string name)
         {
             IDesignerHost designerHost = (IDesignerHost)base.GetService(typeof(IDesignerHost));
             return this.CreateDesignerTransaction(designerHost, name);
         }
+        /// <summary>
+        /// Opens the verb's transaction and tells the change service that Pages is about to change, so that undo
+        /// and serialization take in the change; <see cref="CommitDesignerTransaction"/> tells it the change is done.
+        /// </summary>
         private DesignerTransaction CreateDesignerTransaction(IDesignerHost designerHost, string name)
         {
             IComponentChangeService componentChangeService = (IComponentChangeService)base.GetService(typeof(IComponentChangeService));
-            return designerHost.CreateTransaction(name);
+            DesignerTransaction designerTransaction = designerHost.CreateTransaction(name);
+            componentChangeService.OnComponentChanging(this.Control, TypeDescriptor.GetProperties(this.Control)["Pages"]);
+            return designerTransaction;
+        }
+        private void CommitDesignerTransaction(DesignerTransaction designerTransaction)
+        {
+            IComponentChangeService componentChangeService = (IComponentChangeService)base.GetService(typeof(IComponentChangeService));
+            componentChangeService.OnComponentChanged(this.Control, TypeDescriptor.GetProperties(this.Control)["Pages"], null, null);
+            designerTransaction.Commit();
         }
     }
 }

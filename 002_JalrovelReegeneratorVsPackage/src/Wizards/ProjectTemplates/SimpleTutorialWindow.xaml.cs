@@ -113,7 +113,7 @@ namespace Jalrovel.Reegenerator.VsPackage.Wizards.ProjectTemplates
                     }
                     else
                     {
-                        this.mpAttachWatchPage.Ctlcontrols.stop();
+                        this.mpAttachWatchPage.Ctlcontrols.pause();
                     }
 
                     if (wzrd.CurrentPage == this.SolutionPage)
@@ -125,7 +125,7 @@ namespace Jalrovel.Reegenerator.VsPackage.Wizards.ProjectTemplates
                         solution.Close(false);
                         solution.Open(this.solutionPath);
                     }
-                    else if (wzrd.CurrentPage == this.ClassLibraryPage)
+                    else if (wzrd.CurrentPage == this.ClassLibraryPage && this.classLibrary == null)
                     {
                         // Create Class Library project
                         var templatesFolder = Path.GetDirectoryName(this.solutionPath);
@@ -177,7 +177,7 @@ namespace Jalrovel.Reegenerator.VsPackage.Wizards.ProjectTemplates
                         this.renderersLibrary.DteObject.Save("");
                         solution.SaveAs(this.solutionPath);
                     }
-                    else if (wzrd.CurrentPage == this.ClassLibraryXmlFilePage && this.classLibrary != null)
+                    else if (wzrd.CurrentPage == this.ClassLibraryXmlFilePage && this.classLibrary != null && this.xmlFile == null)
                     {
                         // Create XML File for the Class Library
                         this.CloseAllDocuments();
