@@ -190,9 +190,50 @@ namespace Reegenerator.Tests
             Assert.Contains("    // Winter", Text(ide, "ClassLibrary/Seasons.Designer.cs"));
         }
 
+        [Fact]
+        public void AFailedLoadStaysShownWhenTheTabOrTheFilterChanges()
+        {
+            // A Visual Studio that gives no solution: the tree cannot be loaded.
+            var manager = new RenderersManagerModel(ComProxy.Create<EnvDTE.DTE>(new object()));
+            manager.Load(null);
+            Assert.Equal(RenderersManagerModel.State.LoadingError, manager.CurrentState);
+            string error = Assert.IsType<string>(manager.RootItems.Single());
+
+            manager.SelectedTabIndex = 1;
+            manager.AttachedOnly = false;
+            Assert.Equal(error, manager.RootItems.Single());
+            Assert.Empty(manager.SelectedProjectItems);
+        }
+
+        [Fact]
+        public void TheRenderersTreeHoldsEachRendererUnderItsNamespace()
+        {
+            // This assembly's renderers lie under Reegenerator.Tests and in no namespace.
+            var assembly = new TreeViewAssembly(null, typeof(PrefixRenderer).Assembly.Location, null);
+            assembly.Load();
+
+            List<TreeViewRenderer> renderers = Renderers(assembly.Children).ToList();
+            Assert.Equal(new[] { "GlobalRenderer", typeof(PrefixRenderer).FullName }, renderers.Select(r => r.FullName).OrderBy(n => n));
+            Assert.All(renderers, r => Assert.Equal(r.TypeInfo.FullName, r.FullName));
+        }
+
+        private static IEnumerable<TreeViewRenderer> Renderers(IEnumerable<object> nodes)
+        {
+            return nodes.OfType<TreeViewRenderer>().Concat(nodes.OfType<TreeViewNamespace>().SelectMany(n => Renderers(n.Children)));
+        }
+
         private static IEnumerable<TreeViewProjectItemModel> Files(TreeViewHierarchyModel node)
         {
             return node.ProjectItems.Concat(node.SubHierarchies.SelectMany(Files));
         }
+    }
+}
+
+/// <summary> A renderer in no namespace, beside the test assembly's others. </summary>
+public class GlobalRenderer : Jalrovel.Reegenerator.Generators.CodeRenderer
+{
+    public override Jalrovel.Reegenerator.Generators.RenderResults Render()
+    {
+        return GetResults();
     }
 }

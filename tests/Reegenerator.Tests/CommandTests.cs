@@ -139,18 +139,23 @@ namespace Reegenerator.Tests
             Assert.False(Click(ide, 0x117, renderers));
         }
 
-        [Fact]
-        public void RunSnippetReplacesTheSelectedAnchorInOneUndoStep()
+        [Theory]
+        [InlineData("ReplaceSelecteedLines", "    public int Value { get; set; }\n")]
+        [InlineData("ReplaceCurrentLine", "public int Value { get; set; }\n")]
+        [InlineData("InsertAfterCurrentLine", "    prop\npublic int Value { get; set; }\n")]
+        public void RunSnippetPlacesItsTextAsItsModeSaysInOneUndoStep(string mode, string lines)
         {
             Ide ide = Example.Open();
             Assert.True(ide.RunCustomTool(Example.Item(ide, "RenderersLibrary/Seasons.rgt")));
+            string snippet = InFolder(ide, "RenderersLibrary/PropertySnippet.cs");
+            File.WriteAllText(snippet, File.ReadAllText(snippet).Replace("ReplaceSelecteedLines", mode));
             File.WriteAllText(InFolder(ide, "ClassLibrary/Class1.cs"), "class C\n{\n    prop\n}\n");
             DocumentModel document = ide.OpenDocument(InFolder(ide, "ClassLibrary/Class1.cs"));
             document.Anchor = document.OffsetOf(3, 5);
             document.Active = document.OffsetOf(3, 9);
 
             Assert.True(Click(ide, 0x131));
-            Assert.Equal("class C\n{\n    public int Value { get; set; }\n}\n", document.Text);
+            Assert.Equal("class C\n{\n" + lines + "}\n", document.Text);
             var undo = (UndoContextNode)ComProxy.TargetOf(ide.Dte.UndoContext);
             Assert.Equal(new[] { "Reegenerator Snippet" }, undo.Closed);
             Assert.False(undo.IsOpen);

@@ -40,6 +40,8 @@ namespace Reegenerator.Tests
 
             // Items selected in Solution Explorer come checked; with none checked, Next stays off (then Cancel). Finish is
             // pressed once the run is over: until the wizard first asks the page, it is on as soon as the run starts.
+            // The run traces on its worker thread: a control touched from there fails, as it does on Windows.
+            Control.CheckForIllegalCrossThreadCalls = true;
             using (var form = new BulkRender { Solution = ide.Dte.Solution })
             using (var user = selected ? new Steps(Step<BulkRender>(f => Find<Button>(f, "btnNext").Enabled, f => Find<Button>(f, "btnNext").PerformClick()),
                                                    Step<BulkRender>(f => Find<Button>(f, "btnFinish").Enabled && Find<ProgressBar>(f, "_progressBar").Value == 1, f => Find<Button>(f, "btnFinish").PerformClick()))
@@ -57,6 +59,63 @@ namespace Reegenerator.Tests
                     Assert.Equal("0", Find<Label>(form, "_lblFailCount").Text);
                     Assert.Contains("Rendering Seasons.xml", Find<TextBox>(form, "_txtTrace").Text);
                 }
+            }
+        }
+
+        [Fact]
+        public void TheWizardFollowsItsHandlersOnPagesAndOnFinish()
+        {
+            var pages = new[] { new Jalrovel.Reegenerator.Wizards.Page(), new Jalrovel.Reegenerator.Wizards.Page(), new Jalrovel.Reegenerator.Wizards.Page() };
+            using (var form = new Form())
+            using (var wizard = new Jalrovel.Reegenerator.Wizards.Wizard { Dock = DockStyle.Fill })
+            using (var user = new Steps(Step<Form>(f => true, f => Find<Button>(f, "btnFinish").PerformClick()), Step<Form>(f => true, f => Find<Button>(f, "btnFinish").PerformClick())))
+            {
+                // A page that a before-add handler refuses takes no place: the pages after it still go in.
+                wizard.Pages.Add(pages[0]);
+                wizard.Pages.OnBeforeAddPage += (sender, e) => e.Cancel = e.Page == pages[1];
+                wizard.Pages.InsertRange(1, pages.Skip(1));
+                Assert.Equal(new[] { pages[0], pages[2] }, wizard.Pages);
+
+                int finishes = 0;
+                wizard.QueryWizardState += (sender, e) => e.FinishEnabled = true;
+                wizard.Finish += (sender, e) => e.Cancel = ++finishes == 1;
+                form.Controls.Add(wizard);
+                Assert.Equal(DialogResult.OK, form.ShowDialog());
+                Assert.Null(user.Error);
+                Assert.Equal(2, finishes);
+            }
+        }
+
+        [Fact]
+        public void OptionsPageEditorsGiveTheValueBackWithoutAContext()
+        {
+            // The property grid may hand an editor no context: each "..." editor then gives the value back as it is,
+            // without calling itself again (that recursion would not end).
+            foreach (var editor in new System.Drawing.Design.UITypeEditor[] { new HelpPathEditor(), new InstallEditor() })
+            {
+                Assert.Equal("setup.msha", editor.EditValue(null, "setup.msha"));
+            }
+        }
+
+        private class HelpPathEditor : Jalrovel.Reegenerator.VsPackage.IntegratedHelpPathEditor
+        {
+            private int depth;
+
+            public override object EditValue(System.ComponentModel.ITypeDescriptorContext context, IServiceProvider provider, object value)
+            {
+                Assert.Equal(1, ++depth);
+                return base.EditValue(context, provider, value);
+            }
+        }
+
+        private class InstallEditor : Jalrovel.Reegenerator.VsPackage.PostInstallEditor
+        {
+            private int depth;
+
+            public override object EditValue(System.ComponentModel.ITypeDescriptorContext context, IServiceProvider provider, object value)
+            {
+                Assert.Equal(1, ++depth);
+                return base.EditValue(context, provider, value);
             }
         }
 
@@ -173,6 +232,36 @@ namespace Reegenerator.Tests
             Assert.Contains("    // Winter", File.ReadAllText(Path.Combine(ide.Model.Directory, "ClassLibrary", "Seasons.Designer.cs")));
             Assert.Equal("Seasons.Designer.cs", xml.GetMetadata("LastGenOutput"));
             Assert.Equal(DialogResult.OK, result);
+        }
+
+        [Theory]
+        [InlineData("Reegenerator.Tests.PrefixRenderer", "")]
+        [InlineData("Reegenerator.Tests.Missing", "Renderer class cannot be found")]
+        public void AttachInfoLoadsARendererByAssemblyNameAndRefusesAMissingClass(string className, string error)
+        {
+            Ide ide = Example.Open();
+            Jalrovel.Reegenerator.Wrappers.ProjectItem seasons = Example.Wrapper(ide, "ClassLibrary/Seasons.xml");
+            seasons.DirectivesManager.Directives.AttachedRenderers[0] = new Jalrovel.Reegenerator.Generators.RgenAttachedRenderer
+            {
+                ClassName = className, Item = "Reegenerator.Tests", ItemElementName = Jalrovel.Reegenerator.Generators.ItemChoiceType.AssemblyName,
+                Properties = new System.Collections.Generic.List<Jalrovel.Reegenerator.Generators.RgenAttachedRendererProperty> { new Jalrovel.Reegenerator.Generators.RgenAttachedRendererProperty { Name = "Prefix", Value = "// " } },
+            };
+            seasons.DirectivesManager.Save();
+            string output = Path.Combine(ide.Model.Directory, "ClassLibrary", "Seasons.Designer.cs");
+
+            // Save; a refusal comes in a message box, then the dialog is cancelled.
+            using (var form = new AttachInfo { ProjectItem = ide.GetProjectItem(Example.Item(ide, "ClassLibrary/Seasons.xml")) })
+            using (var user = new Steps(
+                Step<AttachInfo>(f => true, f => Find<Button>(f, "btnSave").PerformClick()),
+                Step<Form>(f => !(f is AttachInfo), f => f.DialogResult = DialogResult.OK),
+                Step<AttachInfo>(f => true, f => Find<Button>(f, "btnCancel").PerformClick())))
+            {
+                Assert.Equal(error.Length == 0 ? DialogResult.OK : DialogResult.Cancel, form.ShowDialog());
+                Assert.Null(user.Error);
+                var rows = (System.Data.DataTable)Find<DataGridView>(form, "dgvAttachedRenderers").DataSource;
+                Assert.Equal(error, rows.Rows[0]["errorMessage"]);
+            }
+            Assert.Equal(error.Length == 0, File.Exists(output) && File.ReadAllText(output).EndsWith("// "));
         }
 
         private static TreeNode Renderer(Form picker)

@@ -89,6 +89,31 @@ namespace Reegenerator.Tests
             Assert.Contains("'Food'", editor.Errors()[1].Description);
         }
 
+        [Fact]
+        public void ClosingTheViewTakesItsErrorsOffTheListForGood()
+        {
+            var editor = Open(T + "\r\n<%@ Import %>¦");
+            Assert.Single(editor.Errors());
+
+            editor.CloseView();
+            Assert.Empty(editor.Errors());
+            // The buffer outlives the view: later edits to it bring no entries back.
+            editor.Type(" ");
+            Assert.Empty(editor.Errors());
+        }
+
+        [Theory]
+        [InlineData("<%@ T¦", "<%@ Template")]
+        [InlineData(T + "\r\n<%@ Import ¦ %>", T + "\r\n<%@ Import \r\n %>")]
+        public void EnterCommitsTheSelectedCompletionElseBreaksTheLine(string marked, string text)
+        {
+            var editor = Open(marked);
+            Assert.NotEmpty(editor.Complete());
+
+            editor.PressEnter();
+            Assert.Equal(text, editor.Text);
+        }
+
         [Theory]
         [InlineData("¦<%@ Import Namespace=\"S\" %>")]
         [InlineData("<%@ Import Namespace=\"S\" %>¦")]

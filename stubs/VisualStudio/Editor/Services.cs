@@ -81,6 +81,7 @@ namespace VisualStudio
         private readonly Ide ide;
         private readonly Dictionary<uint, IVsTaskProvider> providers = new Dictionary<uint, IVsTaskProvider>();
         private readonly Dictionary<uint, List<ErrorEntry>> entries = new Dictionary<uint, List<ErrorEntry>>();
+        private uint lastCookie;
 
         public TaskListNode(Ide ide)
         {
@@ -89,7 +90,7 @@ namespace VisualStudio
 
         public int RegisterTaskProvider(IVsTaskProvider pProvider, out uint pdwProviderCookie)
         {
-            pdwProviderCookie = (uint)providers.Count + 1;
+            pdwProviderCookie = ++lastCookie;
             providers[pdwProviderCookie] = pProvider;
             entries[pdwProviderCookie] = new List<ErrorEntry>();
             return VSConstants.S_OK;
@@ -114,6 +115,14 @@ namespace VisualStudio
                 entries[dwProviderCookie].Add(entry);
                 ide.Errors.Add(entry);
             }
+            return VSConstants.S_OK;
+        }
+
+        public int UnregisterTaskProvider(uint dwProviderCookie)
+        {
+            Clear(dwProviderCookie);
+            providers.Remove(dwProviderCookie);
+            entries.Remove(dwProviderCookie);
             return VSConstants.S_OK;
         }
 

@@ -201,6 +201,18 @@ namespace VisualStudio
             }
         }
 
+        /// <summary> Presses Enter: through the view's command filters, as a key stroke does. </summary>
+        public void PressEnter()
+        {
+            vsView.Exec(VSConstants.VSStd2K, (uint)VSConstants.VSStd2KCmdID.RETURN, IntPtr.Zero);
+        }
+
+        /// <summary> Closes the view, as closing its window does; the buffer stays. </summary>
+        public void CloseView()
+        {
+            view.Close();
+        }
+
         /// <summary> Presses Ctrl+Space (Complete Word) and gives what the completion session offers; empty when none. </summary>
         public List<CompletionOffer> Complete()
         {

@@ -49,6 +49,11 @@ namespace VisualStudio
         public PropertyCollection Properties { get; } = new PropertyCollection();
 
         public event EventHandler Closed;
+
+        internal void Close()
+        {
+            Closed?.Invoke(Proxy, EventArgs.Empty);
+        }
     }
 
     /// <summary> ITextCaret: a point that follows edits (it stays after text typed at it). </summary>
@@ -167,7 +172,7 @@ namespace VisualStudio
         }
     }
 
-    /// <summary> The editor's own command handling: a typed character goes into the buffer at the caret. </summary>
+    /// <summary> The editor's own command handling: a typed character, or Enter's line break, goes into the buffer at the caret. </summary>
     public class EditorCommands : IOleCommandTarget
     {
         private const int NotSupported = unchecked((int)0x80040100); // OLECMDERR_E_NOTSUPPORTED
@@ -180,6 +185,11 @@ namespace VisualStudio
 
         public int Exec(ref Guid pguidCmdGroup, uint nCmdID, uint nCmdexecopt, IntPtr pvaIn, IntPtr pvaOut)
         {
+            if (pguidCmdGroup == VSConstants.VSStd2K && nCmdID == (uint)VSConstants.VSStd2KCmdID.RETURN)
+            {
+                view.Buffer.Insert(view.Caret.Position.BufferPosition.Position, "\r\n");
+                return VSConstants.S_OK;
+            }
             if (pguidCmdGroup != VSConstants.VSStd2K || nCmdID != (uint)VSConstants.VSStd2KCmdID.TYPECHAR)
             {
                 return NotSupported;
