@@ -38,7 +38,6 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
             base.ProjectFinishedGenerating(project);
             Reegenerator.Wrappers.Project reegeneratorProject = Reegenerator.Wrappers.Project.FromProject(project);
             reegeneratorProject.CustomProperties.Add("RgenProjectType", _rgenProjectType);
-            Solution solution = project.DTE.Solution;
             if (!_shouldBuild)
             {
                 DoNotBuildProject(project);

@@ -71,9 +71,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
                 // The lazy match removes each marked block separately, including the markers, and
                 // the \n alternative lets a block span lines. With the framework installed the
                 // markers are empty and nothing matches.
-                string removeRegEx = @"__RemoveStart__((?:.|\n)*?)__RemoveEnd__";
-                RegexOptions options = RegexOptions.IgnoreCase | RegexOptions.Multiline;
-                Regex removeRegex = new Regex(removeRegEx, options);
+                Regex removeRegex = new Regex(@"__RemoveStart__((?:.|\n)*?)__RemoveEnd__", RegexOptions.IgnoreCase | RegexOptions.Multiline);
                 fileContent = removeRegex.Replace(fileContent, string.Empty);
                 // The file is overwritten in place with the stripped content.
                 using(StreamWriter writer = new StreamWriter(configFile.FullPath))

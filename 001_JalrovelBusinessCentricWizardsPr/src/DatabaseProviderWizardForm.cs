@@ -24,7 +24,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
         private System.Windows.Forms.CheckBox _chkCreateDBProject;
         private Header _headerPage2;
         private System.Windows.Forms.Label _lblTitlePage2;
-        private System.Windows.Forms.RichTextBox richTextBox1;
+        private System.Windows.Forms.RichTextBox _rtbPage2;
         private System.Windows.Forms.Label _lblDBProjectName;
         private System.Windows.Forms.TextBox _txtDBProjectName;
 
@@ -61,7 +61,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
             this.page2 = new Jalrovel.Reegenerator.Wizards.Page();
             this._lblDBProjectName = new System.Windows.Forms.Label();
             this._txtDBProjectName = new System.Windows.Forms.TextBox();
-            this.richTextBox1 = new System.Windows.Forms.RichTextBox();
+            this._rtbPage2 = new System.Windows.Forms.RichTextBox();
             this._chkCreateDBProject = new System.Windows.Forms.CheckBox();
             this._headerPage2 = new Jalrovel.Reegenerator.Wizards.Header();
             this._lblTitlePage2 = new System.Windows.Forms.Label();
@@ -179,7 +179,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
             // 
             this.page2.Controls.Add(this._lblDBProjectName);
             this.page2.Controls.Add(this._txtDBProjectName);
-            this.page2.Controls.Add(this.richTextBox1);
+            this.page2.Controls.Add(this._rtbPage2);
             this.page2.Controls.Add(this._chkCreateDBProject);
             this.page2.Controls.Add(this._headerPage2);
             this.page2.Controls.Add(this._lblTitlePage2);
@@ -208,18 +208,18 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
             this._txtDBProjectName.TabIndex = 30;
             this._txtDBProjectName.Text = "Database";
             // 
-            // richTextBox1
+            // _rtbPage2
             // 
-            this.richTextBox1.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) 
+            this._rtbPage2.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.richTextBox1.BackColor = System.Drawing.SystemColors.Control;
-            this.richTextBox1.Location = new System.Drawing.Point(3, 271);
-            this.richTextBox1.Name = "richTextBox1";
-            this.richTextBox1.ReadOnly = true;
-            this.richTextBox1.Size = new System.Drawing.Size(636, 50);
-            this.richTextBox1.TabIndex = 29;
-            this.richTextBox1.TabStop = false;
-            this.richTextBox1.Text = "Choose the option of creating a database project. \nIt will be added to the same s" +
+            this._rtbPage2.BackColor = System.Drawing.SystemColors.Control;
+            this._rtbPage2.Location = new System.Drawing.Point(3, 271);
+            this._rtbPage2.Name = "_rtbPage2";
+            this._rtbPage2.ReadOnly = true;
+            this._rtbPage2.Size = new System.Drawing.Size(636, 50);
+            this._rtbPage2.TabIndex = 29;
+            this._rtbPage2.TabStop = false;
+            this._rtbPage2.Text = "Choose the option of creating a database project. \nIt will be added to the same s" +
                 "olution as the database and will contain links to sql files generated in the Da" +
                 "tabase Business Provider project.";
             // 

@@ -47,7 +47,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates {
 			if (_wizard.ActivePage == page1) {
 				// Finish is enabled only when both pickers have a selection; a null or empty name
 				// counts as no choice.
-				e.FinishEnabled = e.FinishEnabled = !String.IsNullOrEmpty(GeneratorProject) && !String.IsNullOrEmpty(BusinessProject);
+				e.FinishEnabled = !String.IsNullOrEmpty(GeneratorProject) && !String.IsNullOrEmpty(BusinessProject);
 			}
 		}
     }

@@ -31,7 +31,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager( typeof( WcfProviderWizardForm ) );
             this._wizard = new Jalrovel.Reegenerator.Wizards.Wizard();
             this.page1 = new Jalrovel.Reegenerator.Wizards.Page();
-            this.label2 = new System.Windows.Forms.Label();
+            this._lblWcfImplementation = new System.Windows.Forms.Label();
             this._ppWcfImplementation = new Jalrovel.Reegenerator.Wizards.ProjectPicker();
             this._lblBusinessProject = new System.Windows.Forms.Label();
             this._lblRenderersProject = new System.Windows.Forms.Label();
@@ -60,7 +60,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
             // 
             // page1
             // 
-            this.page1.Controls.Add( this.label2 );
+            this.page1.Controls.Add( this._lblWcfImplementation );
             this.page1.Controls.Add( this._ppWcfImplementation );
             this.page1.Controls.Add( this._lblBusinessProject );
             this.page1.Controls.Add( this._lblRenderersProject );
@@ -75,14 +75,14 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
             this.page1.Size = new System.Drawing.Size( 642, 324 );
             this.page1.TabIndex = 2;
             // 
-            // label2
+            // _lblWcfImplementation
             // 
-            this.label2.AutoSize = true;
-            this.label2.Location = new System.Drawing.Point( 15, 164 );
-            this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size( 105, 13 );
-            this.label2.TabIndex = 33;
-            this.label2.Text = "WCF Implementation";
+            this._lblWcfImplementation.AutoSize = true;
+            this._lblWcfImplementation.Location = new System.Drawing.Point( 15, 164 );
+            this._lblWcfImplementation.Name = "_lblWcfImplementation";
+            this._lblWcfImplementation.Size = new System.Drawing.Size( 105, 13 );
+            this._lblWcfImplementation.TabIndex = 33;
+            this._lblWcfImplementation.Text = "WCF Implementation";
             // 
             // _ppWcfImplementation
             // 
@@ -192,7 +192,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
 
         private Jalrovel.Reegenerator.Wizards.Wizard _wizard;
         private Jalrovel.Reegenerator.Wizards.Page page1;
-        private System.Windows.Forms.Label label2;
+        private System.Windows.Forms.Label _lblWcfImplementation;
         private Jalrovel.Reegenerator.Wizards.ProjectPicker _ppWcfImplementation;
         private System.Windows.Forms.Label _lblBusinessProject;
         private System.Windows.Forms.Label _lblRenderersProject;

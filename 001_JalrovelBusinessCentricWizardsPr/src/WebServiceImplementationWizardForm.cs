@@ -242,7 +242,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
             if (_wizard.ActivePage == page1)
             {
                 // Finish stays disabled until both pickers report a non-empty selection.
-                e.FinishEnabled = e.FinishEnabled = !string.IsNullOrEmpty(GeneratorProject) &&
+                e.FinishEnabled = !string.IsNullOrEmpty(GeneratorProject) &&
                     !string.IsNullOrEmpty(BusinessProject);
             }
         }

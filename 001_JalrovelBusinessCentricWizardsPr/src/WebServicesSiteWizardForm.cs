@@ -38,7 +38,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
 		private System.Windows.Forms.Label _lblTitlePage1;
 		private System.Windows.Forms.RichTextBox _rtbPage1;
 		private Header _headerPage1;
-		private System.Windows.Forms.Label label2;
+		private System.Windows.Forms.Label _lblWebServiceImplementation;
 		private ProjectPicker _ppWebServiceImplementation;
 		private System.Windows.Forms.Label _lblDatabaseProject;
 		private ProjectPicker _ppDatabase;
@@ -51,7 +51,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(WebServicesSiteWizardForm));
 			this._wizard = new Jalrovel.Reegenerator.Wizards.Wizard();
 			this.page1 = new Jalrovel.Reegenerator.Wizards.Page();
-			this.label2 = new System.Windows.Forms.Label();
+			this._lblWebServiceImplementation = new System.Windows.Forms.Label();
 			this._ppWebServiceImplementation = new Jalrovel.Reegenerator.Wizards.ProjectPicker();
 			this._lblDatabaseProject = new System.Windows.Forms.Label();
 			this._ppDatabase = new Jalrovel.Reegenerator.Wizards.ProjectPicker();
@@ -80,7 +80,7 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
 			// 
 			// page1
 			// 
-			this.page1.Controls.Add(this.label2);
+			this.page1.Controls.Add(this._lblWebServiceImplementation);
 			this.page1.Controls.Add(this._ppWebServiceImplementation);
 			this.page1.Controls.Add(this._lblDatabaseProject);
 			this.page1.Controls.Add(this._ppDatabase);
@@ -95,14 +95,14 @@ namespace Jalrovel.BusinessCentric.Wizards.ProjectTemplates
 			this.page1.Size = new System.Drawing.Size(642, 324);
 			this.page1.TabIndex = 2;
 			// 
-			// label2
+			// _lblWebServiceImplementation
 			// 
-			this.label2.AutoSize = true;
-			this.label2.Location = new System.Drawing.Point(15, 164);
-			this.label2.Name = "label2";
-			this.label2.Size = new System.Drawing.Size(140, 13);
-			this.label2.TabIndex = 33;
-			this.label2.Text = "WebService Implementation";
+			this._lblWebServiceImplementation.AutoSize = true;
+			this._lblWebServiceImplementation.Location = new System.Drawing.Point(15, 164);
+			this._lblWebServiceImplementation.Name = "_lblWebServiceImplementation";
+			this._lblWebServiceImplementation.Size = new System.Drawing.Size(140, 13);
+			this._lblWebServiceImplementation.TabIndex = 33;
+			this._lblWebServiceImplementation.Text = "WebService Implementation";
 			// 
 			// _ppWebServiceImplementation
 			// 
