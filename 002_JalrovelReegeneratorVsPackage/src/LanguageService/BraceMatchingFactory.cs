@@ -19,13 +19,13 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
     internal sealed class BraceMatchingFactory : IWpfTextViewCreationListener
     {
         [Import(typeof(ITextMarkerProviderFactory))]
-        ITextMarkerProviderFactory TextMakerProviderFactory { get; set; }
+        ITextMarkerProviderFactory TextMarkerProviderFactory { get; set; }
 
         void IWpfTextViewCreationListener.TextViewCreated(IWpfTextView textView)
         {
             // Keyed on the presenter type, so a repeated call for the same view reuses the
             // existing presenter and never builds a second one.
-            textView.Properties.GetOrCreateSingletonProperty(() => new BraceMatchingPresenter(textView, this.TextMakerProviderFactory));
+            textView.Properties.GetOrCreateSingletonProperty(() => new BraceMatchingPresenter(textView, this.TextMarkerProviderFactory));
         }
     }
 
@@ -41,10 +41,10 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
 
             var result = new List<Tuple<SnapshotSpan, SnapshotSpan>>();
 
-            var atom = Language.Atom.GetHitTest(script.AllAtoms, caretLocation.Position);
-            var first = atom.Atom1;
+            var hitTest = Language.Atom.GetHitTest(script.AllAtoms, caretLocation.Position);
+            var first = hitTest.Atom1;
 
-            if (atom.Type == Language.Atom.HitTest.EType.Inner && first != null)
+            if (hitTest.Type == Language.Atom.HitTest.EType.Inner && first != null)
             {
                 if (first.ColorFamily == ColorFamily.DirectiveMarker)
                 {

@@ -80,7 +80,7 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
 
                 if (!atEnd)
                 {
-                    int scriptLength = 0;
+                    int coveredLength = 0;
 
                     int index = atoms.IndexOf(hitTest.Atom2);
 
@@ -88,40 +88,40 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
                     // at 10 with length 5 and a request starting at 12 gives a span of 3 at 12.
                     if (hitTest.Type == Language.Atom.HitTest.EType.Inner)
                     {
-                        scriptLength = (hitTest.Atom2.Position + hitTest.Atom2.Length) - startPosition;
+                        coveredLength = (hitTest.Atom2.Position + hitTest.Atom2.Length) - startPosition;
 
                         classificationSpans.Add(new ClassificationSpan(
-                            new SnapshotSpan(span.Snapshot, new Span(startPosition, scriptLength)), 
+                            new SnapshotSpan(span.Snapshot, new Span(startPosition, coveredLength)), 
                             GetClassification(hitTest.Atom2.ColorFamily)));
 
-                        startPosition += scriptLength;
+                        startPosition += coveredLength;
 
                         // Continue with the next atom
                         ++index;
                     }
 
-                    // scriptLength counts characters consumed from the request start, gaps
+                    // coveredLength counts characters consumed from the request start, gaps
                     // included. The last atom taken may run past the end of the request.
-                    while (scriptLength < length && index < atoms.Count)
+                    while (coveredLength < length && index < atoms.Count)
                     {
                         var atom = atoms[index++];
 
                         // The gap before the atom is skipped without a classification but still
-                        // counts toward scriptLength.
-                        var directiveLength = atom.Position - startPosition;
+                        // counts toward coveredLength.
+                        var spanLength = atom.Position - startPosition;
 
-                        scriptLength += directiveLength;
+                        coveredLength += spanLength;
 
-                        startPosition += directiveLength;
+                        startPosition += spanLength;
 
-                        directiveLength = atom.Length;
+                        spanLength = atom.Length;
 
                         classificationSpans.Add(new ClassificationSpan(
-                            new SnapshotSpan(span.Snapshot, new Span(startPosition, directiveLength)), 
+                            new SnapshotSpan(span.Snapshot, new Span(startPosition, spanLength)), 
                             GetClassification(atom.ColorFamily)));
 
-                        scriptLength += directiveLength;
-                        startPosition += directiveLength;
+                        coveredLength += spanLength;
+                        startPosition += spanLength;
                     }
                 }
             }

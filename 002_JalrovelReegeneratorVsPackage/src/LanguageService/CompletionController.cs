@@ -35,7 +35,7 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
         /// </summary>
         private IVsTextView vsTextView;
         private IList<ITextBuffer> subjectBuffers;
-        private ICompletionBroker completionBrokerMap;
+        private ICompletionBroker completionBroker;
         private ICompletionSession activeSession;
         /// <summary>
         /// Set by AddCommandFilter in Initialize; every command this filter does not handle is
@@ -49,11 +49,11 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
         private IVsExpansionSession expansionSession;
         private System.IServiceProvider serviceProvider;
 
-        internal CompletionController(IList<ITextBuffer> subjectBuffers, ITextView textView, ICompletionBroker completionBrokerMap, System.IServiceProvider serviceProvider)
+        internal CompletionController(IList<ITextBuffer> subjectBuffers, ITextView textView, ICompletionBroker completionBroker, System.IServiceProvider serviceProvider)
         {
             this.subjectBuffers = subjectBuffers;
             this.textView = textView;
-            this.completionBrokerMap = completionBrokerMap;
+            this.completionBroker = completionBroker;
             this.serviceProvider = serviceProvider;
         }
 
@@ -93,13 +93,13 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
                     // A caret that maps to none of those buffers gets no session.
                     if (caretPoint.HasValue)
                     {
-                        this.activeSession = this.completionBrokerMap.TriggerCompletion(this.textView);
+                        this.activeSession = this.completionBroker.TriggerCompletion(this.textView);
                         if (this.activeSession != null)
                         {
                             // Both handlers clear activeSession, which keeps the null check in
                             // Exec in step with the session's lifetime.
                             this.activeSession.Dismissed += this.OnActiveSessionDismissed;
-                            this.activeSession.Committed += this.OnActiveSessionCommited;
+                            this.activeSession.Committed += this.OnActiveSessionCommitted;
                         }
                     }
                 }
@@ -182,7 +182,7 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
             this.activeSession = null;
         }
 
-        private void OnActiveSessionCommited(object sender, EventArgs e)
+        private void OnActiveSessionCommitted(object sender, EventArgs e)
         {
             // Runs before activeSession is cleared, because the selected completion is read from
             // it.
@@ -261,11 +261,11 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
                     || cmdId == (uint)VSConstants.VSStd2KCmdID.SURROUNDWITH)
                 {
                     var textMgr2 = this.serviceProvider.GetService(typeof(SVsTextManager)) as IVsTextManager2;
-                    IVsExpansionManager expressionMgr;
+                    IVsExpansionManager expansionMgr;
 
-                    if (null != textMgr2 && textMgr2.GetExpansionManager(out expressionMgr) == VSConstants.S_OK)
+                    if (null != textMgr2 && textMgr2.GetExpansionManager(out expansionMgr) == VSConstants.S_OK)
                     {
-                        expressionMgr.InvokeInsertionUI(this.vsTextView,
+                        expansionMgr.InvokeInsertionUI(this.vsTextView,
                             this,
                             Constants.RgenLanguageServiceGuid,
                             null /*bstrTypes*/,

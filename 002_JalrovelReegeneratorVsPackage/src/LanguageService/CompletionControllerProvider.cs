@@ -21,7 +21,7 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
     class CompletionControllerProvider : IIntellisenseControllerProvider
     {
         [Import]
-        private ICompletionBroker CompletionBrokerMapService { get; set; }
+        private ICompletionBroker CompletionBroker { get; set; }
 
         [Import(typeof(SVsServiceProvider))]
         private IServiceProvider ServiceProvider { get; set; }
@@ -30,7 +30,7 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
         {
             // One controller per view; it gets the broker to start sessions and the service
             // provider for the text manager.
-            var controller = new CompletionController(subjectBuffers, textView, this.CompletionBrokerMapService, this.ServiceProvider);
+            var controller = new CompletionController(subjectBuffers, textView, this.CompletionBroker, this.ServiceProvider);
             // Stored under its own type in the view's properties so other code can find the
             // controller for this view.
             textView.Properties.AddProperty(controller.GetType(), controller);

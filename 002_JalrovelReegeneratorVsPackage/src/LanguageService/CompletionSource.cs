@@ -580,8 +580,8 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
             // caret is inside it or at its end, and not at its start.
             if (unexpectedDirective.Atoms.Count <= 1) return null;
 
-            Atom ufnameAtom = unexpectedDirective.Atoms[1];
-            if (hitTest.Position <= ufnameAtom.Position || hitTest.Position > ufnameAtom.Position + ufnameAtom.Length) return null;
+            Atom directiveNameAtom = unexpectedDirective.Atoms[1];
+            if (hitTest.Position <= directiveNameAtom.Position || hitTest.Position > directiveNameAtom.Position + directiveNameAtom.Length) return null;
 
             List<DeclarationCompletion> declarations = new List<DeclarationCompletion>();
 

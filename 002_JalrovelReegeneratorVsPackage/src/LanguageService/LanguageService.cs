@@ -170,11 +170,9 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService {
 				// The index is rebased so each contained language sees its own 1-based index.
 				// Index 7 becomes index 1 of the first contained language.
 				index -= colorableItems.Length;
-				int hr;
 				foreach (ContainedLanguage language in ContainedLanguages.Values) {
 					if (index <= language.Count) {
-						hr    = language.ProvideColorableItems.GetColorableItem(index, out item);
-						return hr;
+						return language.ProvideColorableItems.GetColorableItem(index, out item);
 					} // if
 					index -= language.Count;
 				} // foreach

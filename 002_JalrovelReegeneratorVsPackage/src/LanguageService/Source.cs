@@ -375,7 +375,7 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
         /// </summary>
         private void SetSpanMappings()
         {
-            var dte = (DTE) Service.VsPackage.GetService<DTE>();
+            var dte = Service.VsPackage.GetService<DTE>();
             var solution = dte.Solution;
             var item = Jalrovel.Reegenerator.Wrappers.ProjectItem.FromPath(solution, GetFilePath());
 
@@ -527,8 +527,6 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
         /// </summary>
         internal void StartContainedIntellisense(IVsTextView textView, ViewFilter textViewFilter)
         {
-            var textLines = GetTextLines();
-
             var provider = (IVsTextViewIntellisenseHostProvider)textView;
 
             var iidHost = typeof(IVsTextViewIntellisenseHost).GUID;
@@ -779,8 +777,8 @@ namespace Jalrovel.Reegenerator.VsPackage.LanguageService
             // method's footer is complete.
             if (hitTest.Atom2 != null)
             {
-                var priorMethod = hitTest.Atom2.Element.GetElementOfType<Method>();
-                if (method != priorMethod)
+                var afterMethod = hitTest.Atom2.Element.GetElementOfType<Method>();
+                if (method != afterMethod)
                     AddMethodSnippet(declarations);
             }
             else if (method.EndFooterAtom != null)
