@@ -37,7 +37,7 @@ namespace Jalrovel.Reegenerator.VsPackage
         public const string CompanyName = "Jalrovel Limited";
 
         public const uint IconID = 400;
-        public const uint BmpSplasdID = 300;
+        public const uint BmpSplashID = 300;
 
         // Editor factory Guid
         public static readonly Guid guidEditorFactory = new Guid(EditorFactoryGuid);

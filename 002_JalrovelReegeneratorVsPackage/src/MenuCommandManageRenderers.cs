@@ -19,11 +19,11 @@ namespace Jalrovel.Reegenerator.VsPackage
 
 		internal override bool QueryVisible(DTE dte, EventArgs args)
 		{
-			return CanRunSnippet(dte);
+			return CanManageRenderers(dte);
 		}
         internal override void OnClick(DTE dte, EventArgs args)
 		{
-			if (CanRunSnippet(dte))
+			if (CanManageRenderers(dte))
 			{
 				RenderersManager frm = new RenderersManager(dte);
 				frm.ShowDialog(dte);
@@ -34,7 +34,7 @@ namespace Jalrovel.Reegenerator.VsPackage
 		/// Needs a solution that has been saved to a file and at least one item selected in the
 		/// IDE. OnClick checks this again because the state may change after the menu was queried.
 		/// </summary>
-		private bool CanRunSnippet(DTE dte)
+		private bool CanManageRenderers(DTE dte)
 		{
 			return dte.Solution != null && !string.IsNullOrEmpty(dte.Solution.FullName) &&
                 Wrappers.Solution.GetDTESelectedItemsCount(dte) > 0;

@@ -71,14 +71,14 @@ namespace Jalrovel.Reegenerator.VsPackage
             return;
 
          // Optional; when given it is appended as a quoted /content argument.
-         string arg2 = Context.Parameters["HELPLIBMGRLIB"] ?? string.Empty;
+         string contentArg = Context.Parameters["HELPLIBMGRLIB"] ?? string.Empty;
 
-         if(arg2.Length > 0)
-            arg2 = string.Format(" /content \"{0}\"", arg2.Replace(@"\\", @"\"));
+         if(contentArg.Length > 0)
+            contentArg = string.Format(" /content \"{0}\"", contentArg.Replace(@"\\", @"\"));
 
          // Always targets VS version 100 with the en-us locale.
          RunHelpManager(string.Format("/product VS /version 100 /locale en-us /sourceMedia \"{0}\"{1}",
-            Path.Combine(outputPath, "helpcontentsetup.msha"), arg2));
+            Path.Combine(outputPath, "helpcontentsetup.msha"), contentArg));
       }
       private void UninstallHelp()
       {
@@ -89,15 +89,15 @@ namespace Jalrovel.Reegenerator.VsPackage
       {
          try
          {
-            string vsPath = Context.Parameters["HELPLIBMGR"];
-            if(string.IsNullOrEmpty(vsPath))
+            string helpLibManagerDir = Context.Parameters["HELPLIBMGR"];
+            if(string.IsNullOrEmpty(helpLibManagerDir))
             {
                return;
             }
             // Removing " (x86)" redirects the path to the non-x86 Program Files folder.
-            vsPath = vsPath.Replace(@"\\", @"\").Replace(" (x86)", string.Empty);
+            helpLibManagerDir = helpLibManagerDir.Replace(@"\\", @"\").Replace(" (x86)", string.Empty);
             using Process proc = new Process();
-            proc.StartInfo = new ProcessStartInfo(Path.Combine(vsPath, "HelpLibManager.exe"), commandLine);
+            proc.StartInfo = new ProcessStartInfo(Path.Combine(helpLibManagerDir, "HelpLibManager.exe"), commandLine);
             proc.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
             proc.Start();
             // Waits so installer steps run in order; failures only show a message and do not abort

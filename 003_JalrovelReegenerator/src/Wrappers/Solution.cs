@@ -16,13 +16,13 @@ namespace Jalrovel.Reegenerator.Wrappers
         private const string SolutionFolderKind = "{66A26720-8FB5-11D2-AA7E-00C04F688DDE}";
 
         /// <summary> Called on a hierarchy node before its children; gives the context for the node. </summary>
-        public delegate object StartProcessingNode(IVsHierarchy vsHierarchy, uint itemId, string hierarchPath, object context);
+        public delegate object StartProcessingNode(IVsHierarchy vsHierarchy, uint itemId, string hierarchyPath, object context);
 
         /// <summary> Called on a node that has children, before them; gives the context for the children. </summary>
-        public delegate object BeforeProcessingChildren(IVsHierarchy vsHierarchy, uint itemId, string hierarchPath, object context);
+        public delegate object BeforeProcessingChildren(IVsHierarchy vsHierarchy, uint itemId, string hierarchyPath, object context);
 
         /// <summary> Called on a node after its children, with the node's context. </summary>
-        public delegate void EndProcessingNode(IVsHierarchy vsHierarchy, uint itemId, string hierarchPath, object context);
+        public delegate void EndProcessingNode(IVsHierarchy vsHierarchy, uint itemId, string hierarchyPath, object context);
 
         /// <summary> Work done on one item of a list; false stops the list. </summary>
         public delegate bool AsyncExecute(object item);
