@@ -132,7 +132,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 							node = node.Nodes[partPath];
 						}
 						else {
-							TreeNode neardestPartNode = null;
+							TreeNode lastFolderNode = null;
 							// Finds the last child that has children so the new folder goes among
 							// the folders ahead of the leaves; the scan stops at the first
 							// childless node.
@@ -140,13 +140,13 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 								if (nodeScanned.Nodes.Count <= 0) {
 									break;
 								}
-								neardestPartNode = nodeScanned;
+								lastFolderNode = nodeScanned;
 							}
-							if (neardestPartNode == null) {
+							if (lastFolderNode == null) {
 								node = node.Nodes.Insert(0, partPath, part);
 							}
 							else {
-								node = node.Nodes.Insert(neardestPartNode.Index, partPath, part);
+								node = node.Nodes.Insert(lastFolderNode.Index, partPath, part);
 							}
 							node.SelectedImageIndex = node.ImageIndex = GetImageIndex("Folder");
 						}

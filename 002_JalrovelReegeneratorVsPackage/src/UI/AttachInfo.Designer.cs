@@ -5,8 +5,8 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 	partial class AttachInfo
 	{
 		private System.ComponentModel.IContainer components;
-		private Header header1;
-		private System.Windows.Forms.SplitContainer splitContainer1;
+		private Header header;
+		private System.Windows.Forms.SplitContainer spltRenderers;
 		private System.Windows.Forms.RichTextBox _rtbPage1;
 		private System.Windows.Forms.DataGridView dgvAttachedRenderers;
 		private System.Windows.Forms.PropertyGrid pgSettings;
@@ -38,14 +38,14 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 			System.Windows.Forms.DataGridViewCellStyle defaultCellStyle = new System.Windows.Forms.DataGridViewCellStyle ();
 			System.Windows.Forms.DataGridViewCellStyle rowHeadersStyle = new System.Windows.Forms.DataGridViewCellStyle ();
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager (typeof (AttachInfo));
-			this.splitContainer1 = new System.Windows.Forms.SplitContainer ();
+			this.spltRenderers = new System.Windows.Forms.SplitContainer ();
 			this.dgvAttachedRenderers = new System.Windows.Forms.DataGridView ();
 			this.pgSettings = new System.Windows.Forms.PropertyGrid ();
 			this._rtbPage1 = new System.Windows.Forms.RichTextBox ();
 			this.toolTip = new System.Windows.Forms.ToolTip (this.components);
 			this.btnCancel = new System.Windows.Forms.Button ();
 			this.btnSave = new System.Windows.Forms.Button ();
-			this.header1 = new Header ();
+			this.header = new Header ();
 			this.Delete = new System.Windows.Forms.DataGridViewImageColumn ();
 			this.CodeGenerator = new System.Windows.Forms.DataGridViewLinkColumn ();
 			this.Extension = new System.Windows.Forms.DataGridViewTextBoxColumn ();
@@ -56,23 +56,23 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 			this.loaded = new System.Windows.Forms.DataGridViewCheckBoxColumn ();
 			this.errorMessage = new System.Windows.Forms.DataGridViewTextBoxColumn ();
 			this.order = new System.Windows.Forms.DataGridViewTextBoxColumn ();
-			this.splitContainer1.Panel1.SuspendLayout ();
-			this.splitContainer1.Panel2.SuspendLayout ();
-			this.splitContainer1.SuspendLayout ();
+			this.spltRenderers.Panel1.SuspendLayout ();
+			this.spltRenderers.Panel2.SuspendLayout ();
+			this.spltRenderers.SuspendLayout ();
 			((System.ComponentModel.ISupportInitialize) (this.dgvAttachedRenderers)).BeginInit ();
 			this.SuspendLayout ();
 			//
-			// splitContainer1
+			// spltRenderers
 			//
-			this.splitContainer1.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom
+			this.spltRenderers.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom
 			                              | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
-			this.splitContainer1.Location = new System.Drawing.Point (6, 64);
-			this.splitContainer1.Name = "splitContainer1";
-			this.splitContainer1.Panel1.Controls.Add (this.dgvAttachedRenderers);
-			this.splitContainer1.Panel2.Controls.Add (this.pgSettings);
-			this.splitContainer1.Size = new System.Drawing.Size (898, 396);
-			this.splitContainer1.SplitterDistance = 657;
-			this.splitContainer1.TabIndex = 28;
+			this.spltRenderers.Location = new System.Drawing.Point (6, 64);
+			this.spltRenderers.Name = "spltRenderers";
+			this.spltRenderers.Panel1.Controls.Add (this.dgvAttachedRenderers);
+			this.spltRenderers.Panel2.Controls.Add (this.pgSettings);
+			this.spltRenderers.Size = new System.Drawing.Size (898, 396);
+			this.spltRenderers.SplitterDistance = 657;
+			this.spltRenderers.TabIndex = 28;
 			//
 			// dgvAttachedRenderers
 			//
@@ -174,16 +174,16 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 			this.btnSave.UseVisualStyleBackColor = true;
 			this.btnSave.Click += new System.EventHandler (this.btnSave_Click);
 			//
-			// header1
+			// header
 			//
-			this.header1.BackColor = System.Drawing.SystemColors.Window;
-			this.header1.Description = "Attached Code Generators";
-			this.header1.Dock = System.Windows.Forms.DockStyle.Top;
-			this.header1.Image = Resources.Renderer48;
-			this.header1.Location = new System.Drawing.Point (0, 0);
-			this.header1.Name = "header1";
-			this.header1.Size = new System.Drawing.Size (904, 58);
-			this.header1.TabIndex = 1;
+			this.header.BackColor = System.Drawing.SystemColors.Window;
+			this.header.Description = "Attached Code Generators";
+			this.header.Dock = System.Windows.Forms.DockStyle.Top;
+			this.header.Image = Resources.Renderer48;
+			this.header.Location = new System.Drawing.Point (0, 0);
+			this.header.Name = "header";
+			this.header.Size = new System.Drawing.Size (904, 58);
+			this.header.TabIndex = 1;
 			//
 			// Delete
 			//
@@ -297,17 +297,17 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 			this.Controls.Add (this.btnCancel);
 			this.Controls.Add (this.btnSave);
 			this.Controls.Add (this._rtbPage1);
-			this.Controls.Add (this.splitContainer1);
-			this.Controls.Add (this.header1);
+			this.Controls.Add (this.spltRenderers);
+			this.Controls.Add (this.header);
 			this.Icon = ((System.Drawing.Icon) (resources.GetObject ("$this.Icon")));
 			this.MinimizeBox = false;
 			this.Name = "AttachInfo";
 			this.ShowInTaskbar = false;
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 			this.Text = "Attached Code Generators";
-			this.splitContainer1.Panel1.ResumeLayout (false);
-			this.splitContainer1.Panel2.ResumeLayout (false);
-			this.splitContainer1.ResumeLayout (false);
+			this.spltRenderers.Panel1.ResumeLayout (false);
+			this.spltRenderers.Panel2.ResumeLayout (false);
+			this.spltRenderers.ResumeLayout (false);
 			((System.ComponentModel.ISupportInitialize) (this.dgvAttachedRenderers)).EndInit ();
 			this.ResumeLayout (false);
 		}

@@ -167,7 +167,6 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 						if (crp.ShowDialog (this) != DialogResult.OK)
 							break;
 
-						var cell = r.Cells [e.ColumnIndex];
 						if (row != null)
 						{
 							InitRowFromAttachedRenderer (row, crp.Directive);
@@ -206,9 +205,9 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 
 						var newRow = dgvAttachedRenderers.Rows [dgvAttachedRenderers.NewRowIndex];
 						dgvAttachedRenderers.CurrentCell = newRow.Cells [e.ColumnIndex];
-						foreach (DataGridViewRow row1 in dgvAttachedRenderers.Rows)
-							if (row1 != newRow)
-								row1.Selected = false;
+						foreach (DataGridViewRow gridRow in dgvAttachedRenderers.Rows)
+							if (gridRow != newRow)
+								gridRow.Selected = false;
 
 						r.Cells [dgvAttachedRenderers.Columns ["Delete"].Index].Value = _nullImage;
 
@@ -310,9 +309,9 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 
 					break;
 				case ItemChoiceType.ProjectName:
-					var project1 = Wrappers.Project.FromUniqueName (projectItem.Solution, rar.Item);
+					var projectByName = Wrappers.Project.FromUniqueName (projectItem.Solution, rar.Item);
 
-					fileTocheck = project1.Build ();
+					fileTocheck = projectByName.Build ();
 
 					break;
 				case ItemChoiceType.AssemblyPath:

@@ -211,7 +211,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
         {
             ExecutionTrigger? existingExecutionTrigger = null;
             DirectivesManager.EDirectivesStorageType existingStorageType = DirectivesManager.EDirectivesStorageType.Undefined;
-            var existingIsEnabled = (int)-1;
+            var existingIsEnabled = -1;
             var matchIndex = 0;
             for (var i = 0; i < this.projectItems.Count; i++)
             {
@@ -353,10 +353,10 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                 // the inspected assembly is not kept loaded in the main domain.
                 using (var appDomainWrapper = new AppDomainWrapper())
                 {
-                    using (var help = appDomainWrapper.CreateInstanceAndUnwrap<RendererTypesLoader>())
+                    using (var typesLoader = appDomainWrapper.CreateInstanceAndUnwrap<RendererTypesLoader>())
                     {
 
-                        known = help.GetRenderTypes(assemblyPath);
+                        known = typesLoader.GetRenderTypes(assemblyPath);
                     }
                 }
             }

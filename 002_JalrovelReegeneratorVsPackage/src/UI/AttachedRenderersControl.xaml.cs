@@ -195,9 +195,9 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 			TreeViewItem item = e.OriginalSource as TreeViewItem;
 
 			if (item != null) {
-				TreeViewAssembly project = item.DataContext as TreeViewAssembly;
-				if (project != null)
-					ThreadPool.QueueUserWorkItem(_ => project.Load());
+				TreeViewAssembly assembly = item.DataContext as TreeViewAssembly;
+				if (assembly != null)
+					ThreadPool.QueueUserWorkItem(_ => assembly.Load());
 			}
 		}
 
@@ -355,9 +355,9 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 				// focusable control in the tree.
 				ddb.Opened -= this.openedHandler;
 				this.openedHandler = null;
-				TreeView treeViw = ddb.DropDownContent as TreeView;
-				if (treeViw != null) {
-					var control = treeViw.GetChildren<Control>().FirstOrDefault(c => c.Focusable);
+				TreeView treeView = ddb.DropDownContent as TreeView;
+				if (treeView != null) {
+					var control = treeView.GetChildren<Control>().FirstOrDefault(c => c.Focusable);
 					if (control != null)
 						control.Focus();
 				}

@@ -368,7 +368,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 		private System.Windows.Forms.ColumnHeader chPath;
 		private System.Windows.Forms.TextBox _txtTrace;
 		private Page page1;
-		private Header header1;
+		private Header _headerPage1;
 		private System.Windows.Forms.Label _lblTitlePage1;
 		private HierarchyCheckBoxExplorer _tvProjectItems;
 		private System.Windows.Forms.RichTextBox _rtbPage1;
@@ -400,7 +400,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             this._tvProjectItems = new Jalrovel.Reegenerator.VsPackage.UI.HierarchyCheckBoxExplorer();
             this._imageList = new System.Windows.Forms.ImageList(this.components);
             this._lblTitlePage1 = new System.Windows.Forms.Label();
-            this.header1 = new Jalrovel.Reegenerator.Wizards.Header();
+            this._headerPage1 = new Jalrovel.Reegenerator.Wizards.Header();
             this.page2 = new Jalrovel.Reegenerator.Wizards.Page();
             this._pnlProgress = new System.Windows.Forms.Panel();
             this._progressBar = new System.Windows.Forms.ProgressBar();
@@ -450,7 +450,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             this.page1.Controls.Add(this._rtbPage1);
             this.page1.Controls.Add(this._tvProjectItems);
             this.page1.Controls.Add(this._lblTitlePage1);
-            this.page1.Controls.Add(this.header1);
+            this.page1.Controls.Add(this._headerPage1);
             this.page1.Dock = System.Windows.Forms.DockStyle.Fill;
             this.page1.Location = new System.Drawing.Point(0, 0);
             this.page1.Name = "page1";
@@ -501,16 +501,16 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             this._lblTitlePage1.TabIndex = 27;
             this._lblTitlePage1.Text = "What project items attached to custom tools should be refreshed?";
             // 
-            // header1
+            // _headerPage1
             // 
-            this.header1.BackColor = System.Drawing.SystemColors.Window;
-            this.header1.Description = "Project Items Selection";
-            this.header1.Dock = System.Windows.Forms.DockStyle.Top;
-            this.header1.Image = global::Jalrovel.Reegenerator.VsPackage.Properties.Resources.Renderer48;
-            this.header1.Location = new System.Drawing.Point(0, 0);
-            this.header1.Name = "header1";
-            this.header1.Size = new System.Drawing.Size(792, 58);
-            this.header1.TabIndex = 0;
+            this._headerPage1.BackColor = System.Drawing.SystemColors.Window;
+            this._headerPage1.Description = "Project Items Selection";
+            this._headerPage1.Dock = System.Windows.Forms.DockStyle.Top;
+            this._headerPage1.Image = global::Jalrovel.Reegenerator.VsPackage.Properties.Resources.Renderer48;
+            this._headerPage1.Location = new System.Drawing.Point(0, 0);
+            this._headerPage1.Name = "_headerPage1";
+            this._headerPage1.Size = new System.Drawing.Size(792, 58);
+            this._headerPage1.TabIndex = 0;
             // 
             // page2
             // 

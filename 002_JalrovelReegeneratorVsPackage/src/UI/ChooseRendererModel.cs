@@ -200,7 +200,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 			}
 		}
 
-		static readonly Dictionary<Generators.ItemChoiceType, Tuple<string, string>> itemChoiceTypeTypeModel =
+		static readonly Dictionary<Generators.ItemChoiceType, Tuple<string, string>> itemChoiceTypeModel =
 			new Dictionary<Generators.ItemChoiceType, Tuple<string, string>>()
 			{
 				{ Generators.ItemChoiceType.AssemblyName, new Tuple<string, string>("Assembly Name", "An assemblies stored in the GAC") },
@@ -214,7 +214,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 		{
 			get
 			{
-				return itemChoiceTypeTypeModel[this.Renderer.ItemElementName].Item1;
+				return itemChoiceTypeModel[this.Renderer.ItemElementName].Item1;
 			}
 		}
 

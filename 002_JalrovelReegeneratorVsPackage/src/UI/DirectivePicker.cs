@@ -20,7 +20,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
         private System.Windows.Forms.Timer _timer;
         private System.Windows.Forms.ToolTip _toolTip;
         private System.Windows.Forms.OpenFileDialog _ofdAssembly;
-        private System.Windows.Forms.TabControl tabControl1;
+        private System.Windows.Forms.TabControl tcSources;
         private System.Windows.Forms.TabPage tpProjects;
         private System.Windows.Forms.SplitContainer spltProjects;
         private System.Windows.Forms.CheckBox _chkShowAllProjects;
@@ -33,7 +33,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
         private Jalrovel.Reegenerator.VsPackage.UI.AssemblyGeneratorsTreeView tvProjectsAssemblyGenerators;
         private System.Windows.Forms.TabPage tpBrowse;
         private System.Windows.Forms.SplitContainer spltAssemblyPath;
-        private System.Windows.Forms.TextBox textBox1;
+        private System.Windows.Forms.TextBox txtTrustWarning;
         private System.Windows.Forms.ComboBox cbChooseAssembly;
         private System.Windows.Forms.Label lblChooseAssembly;
         private Jalrovel.Reegenerator.VsPackage.UI.AssemblyGeneratorsTreeView tvAssemblyGenerators;
@@ -58,12 +58,12 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
         {
             this.components = new System.ComponentModel.Container();
 
-            System.Windows.Forms.ListViewItem listViewItem1 = new ListViewItem(new[]{"Xsd", "Jalrovel.Reegenerator.Generators.Xsd.CodeRenderer"}, -1);
+            System.Windows.Forms.ListViewItem xsdGeneratorItem = new ListViewItem(new[]{"Xsd", "Jalrovel.Reegenerator.Generators.Xsd.CodeRenderer"}, -1);
             this._imageList = new System.Windows.Forms.ImageList(this.components);
             this._timer = new System.Windows.Forms.Timer(this.components);
             this._toolTip = new System.Windows.Forms.ToolTip(this.components);
             this._ofdAssembly = new System.Windows.Forms.OpenFileDialog();
-            this.tabControl1 = new System.Windows.Forms.TabControl();
+            this.tcSources = new System.Windows.Forms.TabControl();
             this.tpProjects = new System.Windows.Forms.TabPage();
             this.spltProjects = new System.Windows.Forms.SplitContainer();
             this._chkShowAllProjects = new System.Windows.Forms.CheckBox();
@@ -76,7 +76,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             this.tvProjectsAssemblyGenerators = new Jalrovel.Reegenerator.VsPackage.UI.AssemblyGeneratorsTreeView();
             this.tpBrowse = new System.Windows.Forms.TabPage();
             this.spltAssemblyPath = new System.Windows.Forms.SplitContainer();
-            this.textBox1 = new System.Windows.Forms.TextBox();
+            this.txtTrustWarning = new System.Windows.Forms.TextBox();
             this.cbChooseAssembly = new System.Windows.Forms.ComboBox();
             this.lblChooseAssembly = new System.Windows.Forms.Label();
             this.tvAssemblyGenerators = new Jalrovel.Reegenerator.VsPackage.UI.AssemblyGeneratorsTreeView();
@@ -84,7 +84,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             this.builtinGenerators = new System.Windows.Forms.ListView();
             this.GeneratorColumn = new System.Windows.Forms.ColumnHeader();
             this.ClassNameColumn = new System.Windows.Forms.ColumnHeader();
-            this.tabControl1.SuspendLayout();
+            this.tcSources.SuspendLayout();
             this.tpProjects.SuspendLayout();
             this.spltProjects.Panel1.SuspendLayout();
             this.spltProjects.Panel2.SuspendLayout();
@@ -119,18 +119,18 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             this._ofdAssembly.ShowReadOnly = true;
             this._ofdAssembly.Title = "Select assembly file";
             // 
-            // tabControl1
+            // tcSources
             // 
-            this.tabControl1.Controls.Add(this.tpProjects);
-            this.tabControl1.Controls.Add(this.tpBrowse);
-            this.tabControl1.Controls.Add(this.tpBuiltin);
-            this.tabControl1.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.tabControl1.Location = new System.Drawing.Point(0, 0);
-            this.tabControl1.Name = "tabControl1";
-            this.tabControl1.SelectedIndex = 0;
-            this.tabControl1.Size = new System.Drawing.Size(675, 309);
-            this.tabControl1.TabIndex = 0;
-            this.tabControl1.SelectedIndexChanged += new System.EventHandler(this.tabControl1_SelectedIndexChanged);
+            this.tcSources.Controls.Add(this.tpProjects);
+            this.tcSources.Controls.Add(this.tpBrowse);
+            this.tcSources.Controls.Add(this.tpBuiltin);
+            this.tcSources.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.tcSources.Location = new System.Drawing.Point(0, 0);
+            this.tcSources.Name = "tcSources";
+            this.tcSources.SelectedIndex = 0;
+            this.tcSources.Size = new System.Drawing.Size(675, 309);
+            this.tcSources.TabIndex = 0;
+            this.tcSources.SelectedIndexChanged += new System.EventHandler(this.tcSources_SelectedIndexChanged);
             // 
             // tpProjects
             // 
@@ -281,7 +281,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             // 
             // spltAssemblyPath.Panel1
             // 
-            this.spltAssemblyPath.Panel1.Controls.Add(this.textBox1);
+            this.spltAssemblyPath.Panel1.Controls.Add(this.txtTrustWarning);
             this.spltAssemblyPath.Panel1.Controls.Add(this.cbChooseAssembly);
             this.spltAssemblyPath.Panel1.Controls.Add(this.lblChooseAssembly);
             // 
@@ -292,21 +292,21 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             this.spltAssemblyPath.SplitterDistance = 74;
             this.spltAssemblyPath.TabIndex = 0;
             // 
-            // textBox1
+            // txtTrustWarning
             // 
-            this.textBox1.BackColor = System.Drawing.SystemColors.Control;
-            this.textBox1.BorderStyle = System.Windows.Forms.BorderStyle.None;
-            this.textBox1.Dock = System.Windows.Forms.DockStyle.Bottom;
-            this.textBox1.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.textBox1.ForeColor = System.Drawing.Color.Red;
-            this.textBox1.Location = new System.Drawing.Point(0, 48);
-            this.textBox1.Multiline = true;
-            this.textBox1.Name = "textBox1";
-            this.textBox1.ReadOnly = true;
-            this.textBox1.Size = new System.Drawing.Size(667, 26);
-            this.textBox1.TabIndex = 3;
-            this.textBox1.TabStop = false;
-            this.textBox1.Text = "The assembly will be loaded and the code will be executed with full trust. \r\nMake sure the assembly you choose is safe.";
+            this.txtTrustWarning.BackColor = System.Drawing.SystemColors.Control;
+            this.txtTrustWarning.BorderStyle = System.Windows.Forms.BorderStyle.None;
+            this.txtTrustWarning.Dock = System.Windows.Forms.DockStyle.Bottom;
+            this.txtTrustWarning.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.txtTrustWarning.ForeColor = System.Drawing.Color.Red;
+            this.txtTrustWarning.Location = new System.Drawing.Point(0, 48);
+            this.txtTrustWarning.Multiline = true;
+            this.txtTrustWarning.Name = "txtTrustWarning";
+            this.txtTrustWarning.ReadOnly = true;
+            this.txtTrustWarning.Size = new System.Drawing.Size(667, 26);
+            this.txtTrustWarning.TabIndex = 3;
+            this.txtTrustWarning.TabStop = false;
+            this.txtTrustWarning.Text = "The assembly will be loaded and the code will be executed with full trust. \r\nMake sure the assembly you choose is safe.";
             // 
             // cbChooseAssembly
             // 
@@ -367,9 +367,9 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             this.ClassNameColumn});
             this.builtinGenerators.Dock = System.Windows.Forms.DockStyle.Fill;
             this.builtinGenerators.HideSelection = false;
-            listViewItem1.ToolTipText = "Generates serializable classes from XSD schemas";
+            xsdGeneratorItem.ToolTipText = "Generates serializable classes from XSD schemas";
             this.builtinGenerators.Items.AddRange(new System.Windows.Forms.ListViewItem[] {
-            listViewItem1});
+            xsdGeneratorItem});
             this.builtinGenerators.Location = new System.Drawing.Point(3, 3);
             this.builtinGenerators.MultiSelect = false;
             this.builtinGenerators.Name = "builtinGenerators";
@@ -394,10 +394,10 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.Controls.Add(this.tabControl1);
+            this.Controls.Add(this.tcSources);
             this.Name = "DirectivePicker";
             this.Size = new System.Drawing.Size(675, 309);
-            this.tabControl1.ResumeLayout(false);
+            this.tcSources.ResumeLayout(false);
             this.tpProjects.ResumeLayout(false);
             this.spltProjects.Panel1.ResumeLayout(false);
             this.spltProjects.Panel1.PerformLayout();
@@ -424,7 +424,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
         {
             get
             {
-                switch (tabControl1.SelectedTab.Tag as string) //just to make sure no nulls are around
+                switch (tcSources.SelectedTab.Tag as string) //just to make sure no nulls are around
                 {
                     case "Projects":
                         return ECurrentTab.Projects;
@@ -520,8 +520,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                     cbChooseAssembly.SelectedIndex = cbChooseAssembly.Items.IndexOf(fileName);
                 }
 
-                string file = cbChooseAssembly.SelectedItem.ToString();
-                tvAssemblyGenerators.AssemblyPath = file;
+                tvAssemblyGenerators.AssemblyPath = cbChooseAssembly.SelectedItem.ToString();
             }
             catch (Exception ex)
             {
@@ -563,8 +562,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             {
                 try
                 {
-                    ECurrentTab tab = this.CurrentTab;
-                    switch (tab)
+                    switch (this.CurrentTab)
                     {
                         case ECurrentTab.None:
                             return null; 
@@ -601,15 +599,15 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                             
 
                         case ECurrentTab.Browse:
-                            string generator2 = tvAssemblyGenerators.ClassName;
-                            if (string.IsNullOrEmpty(generator2)) return null;
+                            string assemblyGenerator = tvAssemblyGenerators.ClassName;
+                            if (string.IsNullOrEmpty(assemblyGenerator)) return null;
 
                             // The combo text is the full file chosen in the dialog. It is made
                             // relative to the item's directory before it is stored.
-                            string path2 = this.cbChooseAssembly.Text; //relative path 
+                            string assemblyPath = this.cbChooseAssembly.Text; //relative path 
                             Wrappers.ProjectItem pitem = Wrappers.ProjectItem.FromProjectItem(this._projectItem);
-                            path2 = pitem.CompressPath(pitem.Directory, path2);                 
-                            return new RgenAttachedRenderer() { ClassName = generator2, Extension = tvAssemblyGenerators.RenderTypeInfo.DefaultExtension, ItemElementName = ItemChoiceType.AssemblyPath, Item = path2 };
+                            assemblyPath = pitem.CompressPath(pitem.Directory, assemblyPath);                 
+                            return new RgenAttachedRenderer() { ClassName = assemblyGenerator, Extension = tvAssemblyGenerators.RenderTypeInfo.DefaultExtension, ItemElementName = ItemChoiceType.AssemblyPath, Item = assemblyPath };
 
                         case ECurrentTab.Builtin:
                             if (this.builtinGenerators.SelectedItems.Count == 0) return null;
@@ -631,7 +629,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
         }
         #endregion
 
-        private void tabControl1_SelectedIndexChanged(object sender, EventArgs e)
+        private void tcSources_SelectedIndexChanged(object sender, EventArgs e)
         {
             try
             {

@@ -176,8 +176,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 
 			foreach (TreeNode child in treeNode.Nodes)
 			{
-				CheckState nodeState = GetNodeState(child);
-				switch (nodeState)
+				switch (GetNodeState(child))
 				{
 					case CheckState.Checked:
                         allUncheck = false;

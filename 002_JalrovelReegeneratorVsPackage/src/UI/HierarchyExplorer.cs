@@ -251,7 +251,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 
 		//---------------------------------------------------------------------
 		#region Implementation.
-        private object BeforeProcessingNode(IVsHierarchy vsHierarchy, uint itemId, string hierarchPath, object context)
+        private object BeforeProcessingNode(IVsHierarchy vsHierarchy, uint itemId, string hierarchyPath, object context)
         {
             object name;
             // An item whose name cannot be read gets no node. Because the context passes through
@@ -274,8 +274,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                 &&
                 ((ProjectItem)projectItem).Properties != null)
             {
-                Wrappers.ProjectItem pi = Wrappers.ProjectItem.FromProjectItem((ProjectItem)projectItem);
-                treeNode.Tag = pi;
+                treeNode.Tag = Wrappers.ProjectItem.FromProjectItem((ProjectItem)projectItem);
             }
 
             // The node is not attached yet. AfterProcessingNode adds it once its children are
@@ -283,7 +282,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             return (new HierarchyContext(((HierarchyContext)context).Nodes, treeNode));
         }
 
-        private object BeforeProcessingChildren(IVsHierarchy vsHierarchy, uint itemId, string hierarchPath, object context)
+        private object BeforeProcessingChildren(IVsHierarchy vsHierarchy, uint itemId, string hierarchyPath, object context)
         {
             HierarchyContext hc = (HierarchyContext)context;
 
@@ -307,7 +306,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             }
         }
 
-        private void AfterProcessingNode(IVsHierarchy vsHierarchy, uint itemId, string hierarchPath, object context)
+        private void AfterProcessingNode(IVsHierarchy vsHierarchy, uint itemId, string hierarchyPath, object context)
         {
             HierarchyContext hc = (HierarchyContext)context;
             if (hc.Node == null)
@@ -446,7 +445,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 				for (int i=0; i < nbImages; i++)
 				{
 					HandleRef handleRefGraphics = new HandleRef(null, graphicsHandle);
-					ImageList_Draw(handleRef, i, handleRefGraphics, i * 16, 0, 0);
+					ImageList_Draw(handleRef, i, handleRefGraphics, i * 16, 0, ILD_NORMAL);
 				}
 			}
 			finally

@@ -109,7 +109,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                         if (oldValue != newValue)
                         {
                             project.CheckOut();
-                            property.Value = (object)newValue;
+                            property.Value = newValue;
                         }
                     }
                 }

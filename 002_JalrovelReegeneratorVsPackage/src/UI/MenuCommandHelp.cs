@@ -30,8 +30,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             {
                 throw new FileNotFoundException("The Help Library Manager is not installed.", manager);
             }
-            Process process = Process.Start(new ProcessStartInfo(manager, string.Format("/product VS /version 100 /locale en-us /sourceMedia \"{0}\"", cabFile)));
-            process.WaitForExit();
+            Process.Start(new ProcessStartInfo(manager, string.Format("/product VS /version 100 /locale en-us /sourceMedia \"{0}\"", cabFile))).WaitForExit();
         }
     }
 }

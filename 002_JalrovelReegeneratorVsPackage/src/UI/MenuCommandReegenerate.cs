@@ -57,13 +57,12 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 
 		internal static void Add(VsPackage vsPackage)
 		{
-			OleMenuCommandService commandService = (OleMenuCommandService)vsPackage.GetService<OleMenuCommandService, IMenuCommandService>();
+			OleMenuCommandService commandService = vsPackage.GetService<OleMenuCommandService, IMenuCommandService>();
 			// Without a menu command service the command is not added at all.
 			if (commandService == null) {
 				return;
 			}
-			CommandID commandIDBuildFile = new CommandID(Constants.guidCommandSet, 256);
-			commandService.AddCommand(new MenuCommandReegenerate(vsPackage, commandIDBuildFile));
+			commandService.AddCommand(new MenuCommandReegenerate(vsPackage, new CommandID(Constants.guidCommandSet, 256)));
 		}
 	}
 }

@@ -112,11 +112,11 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
 
                                 case CodeSnippetAttribute.ReplacementModes.ReplaceSelecteedLines:
                                     editPoint.MoveToLineAndOffset(anchorInfo.StartLine, anchorInfo.StartLineCharOffset);
-                                    var editPoint2 = anchorInfo.TextDocument.CreateEditPoint();
-                                    editPoint2.MoveToLineAndOffset(anchorInfo.EndLine, anchorInfo.EndLineCharOffset);
+                                    var selectionEnd = anchorInfo.TextDocument.CreateEditPoint();
+                                    selectionEnd.MoveToLineAndOffset(anchorInfo.EndLine, anchorInfo.EndLineCharOffset);
                                     // The selected range is removed first, so the insert below
                                     // fills exactly the space the selection held.
-                                    editPoint.Delete(editPoint2);
+                                    editPoint.Delete(selectionEnd);
                                     break;
 
                                 case CodeSnippetAttribute.ReplacementModes.ReplaceFile:
@@ -253,45 +253,45 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                 // LineCharOffset is 1-based while string indexes are 0-based, hence the minus one
                 // here and the plus one when the offsets are stored. Example: caret at offset 5 in
                 // "abc def ghi" gives index 4, the anchor "def", and offsets 5 to 8.
-                var indexOfAnchorStart = selection.ActivePoint.LineCharOffset - 1;
+                var indexOfCaret = selection.ActivePoint.LineCharOffset - 1;
                 var separators = new[] { ' ', '\t' };
-                var indexOfAnchorEnd = line.IndexOfAny(separators, indexOfAnchorStart);
+                var indexOfAnchorEnd = line.IndexOfAny(separators, indexOfCaret);
                 if (indexOfAnchorEnd == -1)
                 {
                     indexOfAnchorEnd = line.Length;
                 }
 
-                int currentLineIndex;
+                int indexOfAnchorStart;
                 // A caret past the end of the line yields an empty anchor at the line's end.
-                if (indexOfAnchorStart < line.Length)
+                if (indexOfCaret < line.Length)
                 {
-                    if (indexOfAnchorStart > 0)
+                    if (indexOfCaret > 0)
                     {
                         // Searches back from the character before the caret, so a caret just after
                         // a separator starts a new, possibly empty, word.
-                        currentLineIndex = line.LastIndexOfAny(separators, indexOfAnchorStart - 1);
-                        if (currentLineIndex == -1)
+                        indexOfAnchorStart = line.LastIndexOfAny(separators, indexOfCaret - 1);
+                        if (indexOfAnchorStart == -1)
                         {
-                            currentLineIndex = 0;
+                            indexOfAnchorStart = 0;
                         }
                         else
                         {
-                            currentLineIndex += 1;
+                            indexOfAnchorStart += 1;
                         }
                     }
                     else
                     {
-                        currentLineIndex = 0;
+                        indexOfAnchorStart = 0;
                     }
                 }
                 else
                 {
-                    currentLineIndex = line.Length;
+                    indexOfAnchorStart = line.Length;
                 }
 
-                info.Anchor = line.Substring(currentLineIndex, indexOfAnchorEnd - currentLineIndex);
+                info.Anchor = line.Substring(indexOfAnchorStart, indexOfAnchorEnd - indexOfAnchorStart);
                 info.StartLine = selection.ActivePoint.Line;
-                info.StartLineCharOffset = currentLineIndex + 1;
+                info.StartLineCharOffset = indexOfAnchorStart + 1;
                 info.EndLine = selection.ActivePoint.Line;
                 info.EndLineCharOffset = indexOfAnchorEnd + 1;
             }
@@ -343,8 +343,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
             // dialog.
             if (matchingSnippets.Count == 1 && (matchingSnippets[0].TypeInfo.Properties == null || matchingSnippets[0].TypeInfo.Properties.Count == 0))
             {
-                var chooseSnippetModel = new ChooseSnippetModel(new List<ChooseRenderersModel.RenderTypeInfoModel> { matchingSnippets[0] });
-                return chooseSnippetModel.Renderers[0];
+                return new ChooseSnippetModel(new List<ChooseRenderersModel.RenderTypeInfoModel> { matchingSnippets[0] }).Renderers[0];
             }
 
             var chooseSnippetForm = new ChooseSnippetForm(new ChooseSnippetModel(matchingSnippets));

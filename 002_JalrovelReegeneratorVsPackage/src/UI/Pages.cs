@@ -151,17 +151,17 @@ namespace Jalrovel.Reegenerator.Wizards
             {
                 throw new ArgumentNullException("match");
             }
-            int num = 0;
+            int removedCount = 0;
             // Works on a snapshot because Remove changes the list while it is being walked.
             foreach (Page current in this.ToArray())
             {
                 if (match(current))
                 {
                     Remove(current);
-                    num++;
+                    removedCount++;
                 }
             }
-            return num;
+            return removedCount;
         }
         public new void Clear()
         {

@@ -290,9 +290,9 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                                     // Prefix match: a selected path that names a folder or project
                                     // also checks every file under it. The false arguments set the
                                     // state without notifying or propagating.
-                                    foreach (var tpm in h.ProjectItems.Where(i => this.selectedItems.Any(si => i.HierarchyPath.StartsWith(si))))
+                                    foreach (var tpi in h.ProjectItems.Where(i => this.selectedItems.Any(si => i.HierarchyPath.StartsWith(si))))
                                     {
-                                        tpm.SetIsChecked(true, false, false, false);
+                                        tpi.SetIsChecked(true, false, false, false);
                                     }
                                     h.SubHierarchies.ForEach(check);
                                 }
@@ -423,10 +423,10 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                 var parentHierarchyContext = context as TreeViewHierarchyModel;
                 if (parentHierarchyContext != null)
                 {
-                    Object o;
-                    if (ErrorHandler.Succeeded(vsHierarchy.GetProperty(itemId, (int)__VSHPROPID.VSHPROPID_ExtObject, out o)))
+                    Object extObject;
+                    if (ErrorHandler.Succeeded(vsHierarchy.GetProperty(itemId, (int)__VSHPROPID.VSHPROPID_ExtObject, out extObject)))
                     {
-                        var projectItem = o as EnvDTE.ProjectItem;
+                        var projectItem = extObject as EnvDTE.ProjectItem;
                         if (projectItem != null)
                         {
                             // Only physical files become items and only physical folders become
@@ -448,7 +448,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                             }
                         }
 
-                        var project = o as EnvDTE.Project;
+                        var project = extObject as EnvDTE.Project;
                         if (project != null)
                         {
                             var tpm = new TreeViewProjectModel(parentHierarchyContext.Model, parentHierarchyContext, vsHierarchy, itemId, hierarchyPath, project);
@@ -817,12 +817,12 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                         // trigger the load.
                         if (this.currentState > State.Loading)
                         {
-                            Action<TreeViewHierarchyModel> fn = null;
-                            fn = (TreeViewHierarchyModel h) =>
+                            Action<TreeViewHierarchyModel> collect = null;
+                            collect = (TreeViewHierarchyModel h) =>
                             {
                                 if (h != null)
                                 {
-                                    h.SubHierarchies.ForEach(fn);
+                                    h.SubHierarchies.ForEach(collect);
                                     h.ProjectItems.ForEach(
                                         pi =>
                                         {
@@ -840,7 +840,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                                         });
                                 }
                             };
-                            fn(this.Root);
+                            collect(this.Root);
                         }
                     }
                     this.selectedProjectItems = chk.Count > 0 ? chk : sel;

@@ -19,13 +19,13 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
     {
         #region Ctor
 
-        public TreeViewModelBase(RenderersManagerModel model, TreeViewHierarchyModel parent, IVsHierarchy inner, UInt32 itemId, String hierarchPath, Boolean isExpanded = false)
+        public TreeViewModelBase(RenderersManagerModel model, TreeViewHierarchyModel parent, IVsHierarchy inner, UInt32 itemId, String hierarchyPath, Boolean isExpanded = false)
         {
             this.Model = model;
             this.Parent = parent;
             this.Inner = inner;
             this.ItemId = itemId;
-            this.HierarchyPath = hierarchPath;
+            this.HierarchyPath = hierarchyPath;
             this.isExpanded = isExpanded;
         }
 
@@ -166,8 +166,8 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
         /// </summary>
         protected static Boolean? GetChecked(IEnumerable<TreeViewModelBase> items)
         {
-            Boolean? result = true;
-            Boolean? check = true;
+            Boolean? allChecked = true;
+            Boolean? noneChecked = true;
 
             foreach (var i in items)
             {
@@ -175,21 +175,21 @@ namespace Jalrovel.Reegenerator.VsPackage.UI
                 {
                     if (i.IsChecked.Value)
                     {
-                        check = false;
+                        noneChecked = false;
                     }
                     else
                     {
-                        result = false;
+                        allChecked = false;
                     }
                 }
                 else
                 {
-                    result = check = null;
+                    allChecked = noneChecked = null;
                     break;
                 }
             }
 
-            return result == true ? true : (check == true ? false : (Boolean?)null);
+            return allChecked == true ? true : (noneChecked == true ? false : (Boolean?)null);
         }
 
         public IEnumerable<TreeViewModelBase> AllChildrenMatching

@@ -100,10 +100,10 @@ namespace Jalrovel.Reegenerator.Wizards
             }
             set
             {
-                int activePageIndex = this._activePageIndex;
+                int previousActivePageIndex = this._activePageIndex;
                 this.ActivatePage(value);
                 // Raised only when the index actually changed.
-                if (this._activePageIndex != activePageIndex && this.ActivePageIndexChanged != null)
+                if (this._activePageIndex != previousActivePageIndex && this.ActivePageIndexChanged != null)
                 {
                     this.ActivePageIndexChanged(this, EventArgs.Empty);
                 }
