@@ -3,7 +3,7 @@ using System.Security.Permissions;
 
 namespace Jalrovel.Reegenerator.Wizards
 {
-    #region QueryWizardStateHandler
+    #region Page and wizard state handlers
     #region AfterAddPageHandler
     /// <summary>
     /// The Before handlers take CancelPageEventArgs so a page can be vetoed before it is added or
