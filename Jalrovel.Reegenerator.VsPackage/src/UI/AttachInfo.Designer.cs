@@ -65,7 +65,7 @@ namespace Jalrovel.Reegenerator.VsPackage.UI {
 			// spltRenderers
 			//
 			this.spltRenderers.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom
-			                              | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
+			                            | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
 			this.spltRenderers.Location = new System.Drawing.Point (6, 64);
 			this.spltRenderers.Name = "spltRenderers";
 			this.spltRenderers.Panel1.Controls.Add (this.dgvAttachedRenderers);
